@@ -1,0 +1,8 @@
+namespace TextBoxUser.My {
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+    [System.CodeDom.Compiler.GeneratedCode("MyTemplate", "8.0.0.0")]
+    internal class MyApplication : Microsoft.VisualBasic.ApplicationServices.ApplicationBase {
+        public MyApplication() {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TextBoxUser.My {
+    [System.CodeDom.Compiler.GeneratedCode("MyTemplate", "8.0.0.0")]
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+    internal class MyComputer : Microsoft.VisualBasic.Devices.Computer {
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        [System.Diagnostics.DebuggerHidden]
+        public MyComputer() {
+        }
+    }
+}

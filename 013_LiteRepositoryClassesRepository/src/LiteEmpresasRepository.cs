@@ -1,0 +1,61 @@
+using BD;
+using CommonData.LiteRepository;
+using IRepository;
+using IRepository.Exceptions;
+using System;
+using System.Collections.Generic;
+
+namespace LiteRepository.Classes.Repository
+{
+	/// <summary>
+	/// Lists all companies; unlike the other repositories the EMPRESAS table has no CompanyId
+	/// suffix.
+	/// </summary>
+	public class LiteEmpresasRepository : LiteGeneralRepository, IRepository<LiteEmpresas>
+	{
+		public LiteEmpresasRepository(DbSettings databaseSettings)
+			: base(databaseSettings)
+		{ }
+
+		/// <summary>
+		/// The predicate is ignored; every company is returned.
+		/// </summary>
+		public IEnumerable<LiteEmpresas> Select(Func<LiteEmpresas, bool> predicate = null)
+		{
+			return RetrieveAllCompaniesFromDatabase();
+		}
+
+		private IEnumerable<LiteEmpresas> RetrieveAllCompaniesFromDatabase()
+		{
+			List<LiteEmpresas> companiesFromDb = new List<LiteEmpresas>();
+
+			using (TELVORIA database = GetTELVORIA())
+			{
+				// Not filtered by CompanyId, so every company in the database is returned whatever
+				// the connection's company.
+				database.Query("SELECT * FROM EMPRESAS");
+
+				while (database.Read())
+				{
+					companiesFromDb.Add(
+						new LiteEmpresas
+						{
+							BorrarFichajes = database.GetBool("BorrarFichajes"),
+							Codigo = database.GetString("Codigo"),
+							Descripcion = database.GetString("Descripcion"),
+							EtiquetaCentro = database.GetString("EtiquetaCentro"),
+							EtiquetaUbicacion = database.GetString("EtiquetaUbicacion")
+						}
+					);
+				}
+
+				database.CloseReader();
+
+				if (database.HasErrors)
+					throw new RepositoryException(database.Err.Description);
+			}
+
+			return companiesFromDb;
+		}
+	}
+}
