@@ -1,4 +1,5 @@
 using System;
+using Utils;
 using System.IO;
 using Library.ExtensionMethods;
 using System.Windows.Forms;

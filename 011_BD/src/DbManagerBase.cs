@@ -347,7 +347,7 @@ namespace BD
             {
                 // Procedures are only executed on MySQL. On any other server the loop runs but
                 // does nothing, and the method returns true.
-                if (IDB.CurrentServer == DatabaseType.MySQL)
+                if (IDB.CurrentServer == ServerType.MySql)
                     success = transaction.TransactionalNonQuery(procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code));
             }
             return success;
@@ -369,7 +369,7 @@ namespace BD
 
             for (int i = 0; success && i < procedures.Count(); i++)
             {
-                if (IDB.CurrentServer == DatabaseType.MySQL)
+                if (IDB.CurrentServer == ServerType.MySql)
                     success = transaction.TransactionalNonQuery(procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code));
             }
             return success;

@@ -693,7 +693,7 @@ namespace BD
                     // A column is worked on if it substitutes a field of its own name, if its
                     // source table is this table, or if it is not in the database yet. A plain new
                     // column that already exists is skipped, which makes the method safe to rerun.
-                    if (columns[i].Name == columns[i].SubtitutedField || m_tableName == columns[i].SubtitutedTable || exists != FieldExists.DbFieldExists)
+                    if (columns[i].Name == columns[i].SubtitutedField || m_tableName == columns[i].SubtitutedTable || exists != FieldExists.FieldExits)
                     {
                         // A column with a substituted field in this table is renamed. One whose
                         // substituted field comes from another table is created here as a new
@@ -867,7 +867,7 @@ namespace BD
                 success = (exists != FieldExists.DbError);
                 // The column is dropped only if it is still in the database, so running this again
                 // does nothing.
-                if (exists == FieldExists.DbFieldExists)
+                if (exists == FieldExists.FieldExits)
                 {
                     success = DropColumn(companyId, transaction, column);
                 }

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Drawing;
-using BD.DB;
+using DB.Enums;
 using CommonData.ErrorCodes;
 using Library.ExtensionMethods;
 
@@ -876,12 +876,5 @@ namespace BD
 
         #endregion
 
-    }
-
-    public enum FieldExists
-    {
-        FieldNotExists,
-        FieldExits,
-        DbError
     }
 }

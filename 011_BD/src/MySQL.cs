@@ -1,4 +1,3 @@
-using CommonData.Utils;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data;

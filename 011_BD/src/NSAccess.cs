@@ -1,4 +1,5 @@
 using System;
+using Utils;
 using System.Data;
 using System.Data.OleDb;
 using System.Drawing;
@@ -888,6 +889,31 @@ namespace BD
         {
             get { return transactionCnn; }
             set { transactionCnn = (OleDbConnection)value; }
+        }
+
+        public override bool CreateDatabase(string databaseName)
+        {
+            throw new NotSupportedException(DB.Texts.ExceptionTexts.OperationNotSupportedInDatabaseManager);
+        }
+
+        public override bool DatabaseExists(string name)
+        {
+            return File.Exists(name);
+        }
+
+        public override bool ExecuteProcedure(string procedureName, string[] parameters)
+        {
+            return false;
+        }
+
+        public override bool SaveNewFaceToBD(string table, string[] fields, string[] data, byte[] photo)
+        {
+            throw new NotSupportedException(DB.Texts.ExceptionTexts.OperationNotSupportedInDatabaseManager);
+        }
+
+        public override bool ModifyFaceInDB(string table, string field, string condition, byte[] image)
+        {
+            return true;
         }
         #endregion
     }

@@ -916,5 +916,16 @@ namespace BD
       get { return connectionString; }
       set { connectionString = value; }
     }
+
+    /// <summary>
+    /// Run a stored procedure by its name on MySQL.
+    /// </summary>
+    public override bool ExecuteProcedure(string procedureName, string[] parameters)
+    {
+      string query = string.Format("CALL {0}(", procedureName);
+      foreach (string parameter in parameters)
+        query = string.Format("{0}'{1}',", query, EscapeMySqlLiteral(parameter));
+      return NonQuery(query.TrimEnd(',') + ")");
+    }
   }
 }

@@ -37,7 +37,7 @@ namespace BD
             AuthentificationSystem authentificationSystem =
                 ConnectionSettings.AuthentificationSystem;
 
-            if (authentificationSystem == AuthentificationSystem.Windows ||
+            if (authentificationSystem == AuthentificationSystem.TrustedConnection ||
                 authentificationSystem == AuthentificationSystem.TNS)
             {
                 connectionString = String.Format("Data Source={0};User ID={1};Password={2};Min Pool Size=10;Connection Lifetime=120",
@@ -975,6 +975,28 @@ namespace BD
             {
                 connectionString = value;
             }
+        }
+
+        public override bool CreateDatabase(string databaseName)
+        {
+            return NonQuery("CREATE DATABASE " + databaseName);
+        }
+
+        public override bool DatabaseExists(string name)
+        {
+            //Oracle requiere de la base de datos del sistema ya abierta previamente
+            return true;
+        }
+
+        /// <summary>
+        /// Run a stored procedure by its name on Oracle.
+        /// </summary>
+        public override bool ExecuteProcedure(string procedureName, string[] parameters)
+        {
+            string query = string.Format("BEGIN {0}(", procedureName);
+            foreach (string parameter in parameters)
+                query = string.Format("{0}'{1}',", query, parameter.Replace("'", "''"));
+            return NonQuery(query.TrimEnd(',') + "); END;");
         }
     }
 }

@@ -50,7 +50,7 @@ namespace BD {
         public static void ObtainConnectionString(String user, string password, string database) {
             String server = ConnectionSettings.ServerAddress;
             AuthentificationSystem authenticationType = ConnectionSettings.AuthentificationSystem;
-            if (authenticationType == AuthentificationSystem.SQLServer || authenticationType == AuthentificationSystem.TNS) {//autenticacion oracle
+            if (authenticationType == AuthentificationSystem.TrustedConnection || authenticationType == AuthentificationSystem.TNS) {//autenticacion oracle
                 connectionString = string.Format("Data Source={0};User ID={1};Password={2};Min Pool Size=10;Connection Lifetime=120", server, user, password);
                 return;
             }
@@ -83,7 +83,7 @@ namespace BD {
         public static String ReturnConnectionString(string user, string password, string database,
                                                             int authentificationType, string serverAddress) {
             String connectionString =  String.Empty;
-            if (authentificationType != (Int32)AuthentificationSystem.SQLServer) {
+            if (authentificationType != (Int32)AuthentificationSystem.TrustedConnection) {
                 connectionString = string.Format("Data Source={0};User ID={1};Password={2};Min Pool Size=10;Connection Lifetime=120", serverAddress, user, password);
             } else {
                 //autenticacion oracle

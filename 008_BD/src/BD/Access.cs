@@ -1,4 +1,5 @@
 using System;
+using Utils;
 using System.Data;
 using System.Data.OleDb;
 using System.Reflection;

@@ -599,7 +599,7 @@ namespace BD
                     // Work is done when the column is a same-name type change, when it comes from
                     // this same table, or when the field is not in the database yet. Otherwise an
                     // existing field is left alone.
-                    if ((newColumns[i].Name == newColumns[i].SubtitutedField) || (m_tableName == newColumns[i].SubtitutedTable) || (fRes != FieldExists.Exists))
+                    if ((newColumns[i].Name == newColumns[i].SubtitutedField) || (m_tableName == newColumns[i].SubtitutedTable) || (fRes != FieldExists.FieldExits))
                     {
                         if (!string.IsNullOrEmpty(newColumns[i].SubtitutedField))
                         {
@@ -796,7 +796,7 @@ namespace BD
 
                 bRes = (fRes != FieldExists.DbError);
 
-                if (fRes == FieldExists.Exists)
+                if (fRes == FieldExists.FieldExits)
                 {
                     bRes = DropColumn(companyId, transaction, column);
                 }

@@ -78,6 +78,28 @@ namespace BD{
             return cnn;
         }
 
+        public static void ObtainConnectionString(string user, string password, string database, bool encryptConnection, bool acceptAnyCertificate)
+        {
+            ObtainConnectionString(user, password, database);
+            connectionString += GetEncryptionOptions(encryptConnection, acceptAnyCertificate);
+        }
+
+        public static void ObtainConnectionString(string user, string password, string database, int AuthentificationType, string ServerAddress, bool encryptConnection, bool acceptAnyCertificate)
+        {
+            ObtainConnectionString(user, password, database, AuthentificationType, ServerAddress);
+            connectionString += GetEncryptionOptions(encryptConnection, acceptAnyCertificate);
+        }
+
+        public static string ReturnConnectionString(string user, string password, string database, int authentificationType, string serverAddress, bool encryptConnection, bool acceptAnyCertificate)
+        {
+            return ReturnConnectionString(user, password, database, authentificationType, serverAddress) + GetEncryptionOptions(encryptConnection, acceptAnyCertificate);
+        }
+
+        private static string GetEncryptionOptions(bool encryptConnection, bool acceptAnyCertificate)
+        {
+            return string.Format("Encrypt={0};TrustServerCertificate={1};", encryptConnection, acceptAnyCertificate);
+        }
+
 
         public static bool NonQuery(string query)
         {

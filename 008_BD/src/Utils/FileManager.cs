@@ -3,8 +3,21 @@ using System.IO;
 
 namespace Utils
 {
-    class FileManager
+    public class Functions
     {
+        /// <summary>
+        /// True when the text is made of digits only (an empty text is not a number).
+        /// </summary>
+        public static bool IsNumeric(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return false;
+            foreach (char c in value)
+                if (c < '0' || c > '9')
+                    return false;
+            return true;
+        }
+
         /// <summary>
         /// Overwrites an existing file, since append is false.
         /// </summary>

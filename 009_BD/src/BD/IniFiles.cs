@@ -3,9 +3,9 @@ using System.Runtime.InteropServices;
 using System.IO;
 
 
-namespace BD
+namespace Utils
 {
-    class IniFiles
+    public class IniFiles
     {
         /// <summary>
         /// Escribe en el archivo el valor indicado por los parametros.

@@ -1,8 +1,8 @@
 using System;
-using BD.DB;
+using DB;
 using System.Collections.Generic;
 
-using BD.DB.Enums;
+using DB.Enums;
 using System.Windows.Forms;
 
 namespace BD.BackupClasses

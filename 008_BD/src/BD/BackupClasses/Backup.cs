@@ -185,7 +185,7 @@ namespace BD.BackupClasses
 
             DbTable systemUsersTable = null;
 
-            DbTable[] systemTables = m_manager.GetTablesByGroup(DbGroup.System);
+            DbTable[] systemTables = m_manager.GetTablesByGroup(DbGroup.System).ToArray();
 
             for (int i = 0; i < systemTables.Length; i++) {
 
@@ -206,7 +206,7 @@ namespace BD.BackupClasses
                                   where column.DataType == DbType.Autonumeric || column.IsObsolete
                                   select column.Name;
 
-            columnsToIgnore = columnsToIgnore.TakeWhile(x => !duplicates.Contains(x));
+            columnsToIgnore = columnsToIgnore.Where(x => !duplicates.Contains(x));
 
             return WriteBackupSystemData(columnsToIgnore.ToArray());
         }
@@ -432,7 +432,7 @@ namespace BD.BackupClasses
             StreamWriter file = null;
             List<DbGroup> groupsToAdd = null;
 
-            bool successAccesToFile = Utils.FileManager.OpenFile(path, out file, false); 
+            bool successAccesToFile = Utils.Functions.OpenFile(path, out file, false); 
             bool success = true;
 
             int i = 0;
@@ -505,7 +505,7 @@ namespace BD.BackupClasses
 
             bool success = true;
 
-            DbTable[] tables = m_manager.GetTablesByGroup(group);
+            DbTable[] tables = m_manager.GetTablesByGroup(group).ToArray();
 
             #endregion
 
@@ -526,7 +526,7 @@ namespace BD.BackupClasses
                                       where column.DataType == DbType.Autonumeric || column.IsObsolete
                                       select column.Name;
 
-                columnsToIgnore = columnsToIgnore.TakeWhile(x => !duplicates.Contains(x));
+                columnsToIgnore = columnsToIgnore.Where(x => !duplicates.Contains(x));
 
                 try { 
                     
@@ -1005,7 +1005,7 @@ namespace BD.BackupClasses
 
             string lines = string.Empty;
 
-            bool success = Utils.FileManager.OpenFile(path, out file);
+            bool success = Utils.Functions.OpenFile(path, out file);
             bool foundGroup = false;
 
             DbGroup auxGroup = DbGroup.None;
@@ -1621,7 +1621,7 @@ namespace BD.BackupClasses
             string lines;
             string date;
 
-            bool success = Utils.FileManager.OpenFile(path, out file);
+            bool success = Utils.Functions.OpenFile(path, out file);
             DbGroup auxGroup = DbGroup.None;
             BDIDB database = BDIDB.Create();
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
-using BD.DB;
-using BD.DB.Enums;
+using DB;
+using DB.Enums;
 using System.Linq;
 
 namespace BD.BackupClasses
