@@ -982,6 +982,7 @@ namespace Pabo.Calendar
 
             GraphicsPath newPath = new GraphicsPath();
             newPath.AddLines(generalPoints);
+            newPath.CloseFigure();
             this.Region = new Region(newPath);
         } 
         #endregion
