@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using BD;
-using Library.Utility;
 using System.Globalization;
 using Utils.Idioma;
 using CommonData;
@@ -90,7 +89,7 @@ namespace Utils
             // returns false before any employee, incident or terminal is read.
             bool loaded = false;
             _software = software;
-            if (Software == Software.BioTime)   //eHorus using Positive
+            if (Software == Software.ZkTimePro)   //eHorus using Positive
             {
                 // BioTime uses four-digit incident codes and the full checks configuration. The
                 // other software uses three-digit codes and reads only the delete flag from
@@ -361,7 +360,7 @@ namespace Utils
         private bool LoadIncidents()
         {
             incidents.Clear();
-            if (Software == Software.BioTime)
+            if (Software == Software.ZkTimePro)
                 return LoadIncidentsE();
             else
                 return LoadIncidentsS();
@@ -421,7 +420,7 @@ namespace Utils
 
                 // Only BioTime reads the authentication type per terminal. The other software
                 // always identifies employees by code.
-                if (Software == Software.BioTime)
+                if (Software == Software.ZkTimePro)
                     terminal.IdInDevice = (IdInDevice)idb.GetInt("TipoAutentificacion");
                 else
                     terminal.IdInDevice = IdInDevice.EmployeeCode;
@@ -823,7 +822,7 @@ namespace Utils
                     check.Time = Conversor.ToTimeFormat(value.Substring(13, 6));
                     check.Date = Conversor.ToDateFormat(value.Substring(5, 8));
 
-                    if (_software == Software.BioTime)
+                    if (_software == Software.ZkTimePro)
                         check.Incident = checks.GetIncident(value.Substring(21, 4));
                     else
                     {
@@ -1097,7 +1096,6 @@ namespace Utils
                         System.IO.StreamReader sr;
                         if (!Functions.OpenFile(_fileName, out sr))
                         {
-                            sr.Dispose();
                             return false;
                         }
                         else

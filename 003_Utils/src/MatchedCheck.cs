@@ -12,7 +12,7 @@ namespace Utils
             set
             {
                 _entry = value;
-                if (_entry.State == Enterprise.InOutState.EXIT)
+                if (_entry.State == CommonData.Enterprise.InOutState.Exit)
                 {
                     _exit = _entry;
                 }

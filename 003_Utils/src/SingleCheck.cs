@@ -1,5 +1,4 @@
 using CommonData;
-using Library.Utility;
 
 namespace Utils
 {

@@ -18,6 +18,7 @@ namespace Utility
     public enum PrivilegesInDevice
     {
       Regular       = 0,
+      Enroller      = 1,
       Recorder      = 2,
       Administrator = 6,
       Supervisor    = 14

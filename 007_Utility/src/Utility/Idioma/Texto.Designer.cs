@@ -66,7 +66,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Domingo.
+        ///   Searches for a localized string similar to Lunes.
         /// </summary>
         public static string Day1 {
             get {
@@ -75,7 +75,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Lunes.
+        ///   Searches for a localized string similar to Martes.
         /// </summary>
         public static string Day2 {
             get {
@@ -84,7 +84,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Martes.
+        ///   Searches for a localized string similar to Miércoles.
         /// </summary>
         public static string Day3 {
             get {
@@ -93,7 +93,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Miércoles.
+        ///   Searches for a localized string similar to Jueves.
         /// </summary>
         public static string Day4 {
             get {
@@ -102,7 +102,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Jueves.
+        ///   Searches for a localized string similar to Viernes.
         /// </summary>
         public static string Day5 {
             get {
@@ -111,7 +111,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Viernes.
+        ///   Searches for a localized string similar to Sabado.
         /// </summary>
         public static string Day6 {
             get {
@@ -120,7 +120,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Sabado.
+        ///   Searches for a localized string similar to Domingo.
         /// </summary>
         public static string Day7 {
             get {
@@ -129,7 +129,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to D.
+        ///   Searches for a localized string similar to L.
         /// </summary>
         public static string DayInitial1 {
             get {
@@ -138,7 +138,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to L.
+        ///   Searches for a localized string similar to M.
         /// </summary>
         public static string DayInitial2 {
             get {
@@ -147,7 +147,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to M.
+        ///   Searches for a localized string similar to X.
         /// </summary>
         public static string DayInitial3 {
             get {
@@ -156,7 +156,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to X.
+        ///   Searches for a localized string similar to J.
         /// </summary>
         public static string DayInitial4 {
             get {
@@ -165,7 +165,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to J.
+        ///   Searches for a localized string similar to V.
         /// </summary>
         public static string DayInitial5 {
             get {
@@ -174,7 +174,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to V.
+        ///   Searches for a localized string similar to S.
         /// </summary>
         public static string DayInitial6 {
             get {
@@ -183,7 +183,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to S.
+        ///   Searches for a localized string similar to D.
         /// </summary>
         public static string DayInitial7 {
             get {
@@ -192,7 +192,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Do.
+        ///   Searches for a localized string similar to Lu.
         /// </summary>
         public static string DayShort1 {
             get {
@@ -201,7 +201,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Lu.
+        ///   Searches for a localized string similar to Ma.
         /// </summary>
         public static string DayShort2 {
             get {
@@ -210,7 +210,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Ma.
+        ///   Searches for a localized string similar to Mi.
         /// </summary>
         public static string DayShort3 {
             get {
@@ -219,7 +219,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Mi.
+        ///   Searches for a localized string similar to Ju.
         /// </summary>
         public static string DayShort4 {
             get {
@@ -228,7 +228,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Ju.
+        ///   Searches for a localized string similar to Vi.
         /// </summary>
         public static string DayShort5 {
             get {
@@ -237,7 +237,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Vi.
+        ///   Searches for a localized string similar to Sa.
         /// </summary>
         public static string DayShort6 {
             get {
@@ -246,7 +246,7 @@ namespace Utility.Idioma {
         }
         
         /// <summary>
-        ///   Searches for a localized string similar to Sa.
+        ///   Searches for a localized string similar to Do.
         /// </summary>
         public static string DayShort7 {
             get {

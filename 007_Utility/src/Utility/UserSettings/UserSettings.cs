@@ -11,13 +11,18 @@ namespace Utility.UserSettings
     /// </summary>
     public static class UserSettings
     {
+        static UserSettings()
+        {
+            UpdateConfigFile();
+        }
+
         /// <summary>
         /// Upgrades user settings using older ini files.
         /// </summary>
         static void UpdateConfigFile()
         {
             // this method moves the old config to the new configuration system
-            if (File.Exists(UserSettingsDirectory)) //Config Folder Exists, we haven't changed yet
+            if (Directory.Exists(UserSettingsDirectory)) //Config Folder Exists, we haven't changed yet
                 return;
 
             //Create directory

@@ -127,7 +127,7 @@ namespace Utility.Clases.EmployeesUSB
         /// <param name="employee">Empleado del cual se desea exportar los templates.</param>
         public bool ExportBiokey9Template(string path, int biokey, EmployeeUSBInfo employee)
         {
-            Utility.BD.IDB.Create();
+            BD.IDB.Create();
             bool ret;
             bool exito = true;
             ret = OpenBinaryFile(path + @"\template.dat", out m_exportStream);
@@ -393,7 +393,7 @@ namespace Utility.Clases.EmployeesUSB
             catch (Exception res)
             {
                 exportStream = null;
-                Utility.BD.IDB.Err.Description = res.Message;
+                BD.IDB.Err.Description = res.Message;
             }
             return false;
         }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Utility.BD;
+using BD;
 using Utils;
 using ZKFPEngXControl;
 using Utility.Idioma;
