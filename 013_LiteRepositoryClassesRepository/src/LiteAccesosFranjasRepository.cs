@@ -12,7 +12,7 @@ namespace LiteRepository.Classes.Repository
 	/// Repository for one company's access time slots; every query targets the table
 	/// ACCESOS_FRANJAS suffixed with the connection's CompanyId.
 	/// </summary>
-	public class LiteAccesosFranjasRepository : LiteGeneralRepository, IRepository<LiteAccesosFranjas>
+	public class LiteAccesosFranjasRepository : LiteGeneralRepository<LiteAccesosFranjas>, IRepository<LiteAccesosFranjas>
 	{
 		/// <summary>
 		/// Column order must match the values array built in AddNewAccessTimeSlotToDatabase, since

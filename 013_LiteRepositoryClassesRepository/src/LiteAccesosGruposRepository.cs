@@ -11,7 +11,7 @@ namespace LiteRepository.Classes.Repository
 	/// Reads the access groups of the connection's company from ACCESOS_GRUPOS plus the CompanyId
 	/// suffix.
 	/// </summary>
-	public class LiteAccesosGruposRepository : LiteGeneralRepository, IRepository<LiteAccesosGrupos>
+	public class LiteAccesosGruposRepository : LiteGeneralRepository<LiteAccesosGrupos>, IRepository<LiteAccesosGrupos>
 	{
 		public LiteAccesosGruposRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

@@ -11,7 +11,7 @@ namespace LiteRepository.Classes.Repository
 	/// <summary>
 	/// Reads the work centres of the connection's company; only Codigo and Descripcion are loaded.
 	/// </summary>
-	public class LiteCentrosRepository : LiteGeneralRepository, IRepository<LiteCentros>
+	public class LiteCentrosRepository : LiteGeneralRepository<LiteCentros>, IRepository<LiteCentros>
 	{
 		public LiteCentrosRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

@@ -11,7 +11,7 @@ namespace LiteRepository.Classes.Repository
 	/// Reads per-employee access rights from EMPLEADOS_ACCESO plus the company suffix, one row per
 	/// employee and terminal as stored.
 	/// </summary>
-	public class LiteEmpleadosAccesoRepository : LiteGeneralRepository, IRepository<LiteEmpleadosAcceso>
+	public class LiteEmpleadosAccesoRepository : LiteGeneralRepository<LiteEmpleadosAcceso>, IRepository<LiteEmpleadosAcceso>
 	{
 		public LiteEmpleadosAccesoRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

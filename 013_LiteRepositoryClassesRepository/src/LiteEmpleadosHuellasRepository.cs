@@ -11,7 +11,7 @@ namespace LiteRepository.Classes.Repository
 	/// Reads stored employee fingerprints from EMPLEADOS_HUELLAS plus the company suffix; an
 	/// employee may have several rows, one per Dedo.
 	/// </summary>
-	public class LiteEmpleadosHuellasRepository : LiteGeneralRepository, IRepository<LiteEmpleadosHuellas>
+	public class LiteEmpleadosHuellasRepository : LiteGeneralRepository<LiteEmpleadosHuellas>, IRepository<LiteEmpleadosHuellas>
 	{
 		public LiteEmpleadosHuellasRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

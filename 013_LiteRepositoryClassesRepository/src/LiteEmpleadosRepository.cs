@@ -12,7 +12,7 @@ namespace LiteRepository.Classes.Repository
 	/// Reads the full employee records of the connection's company, including photo and password
 	/// columns.
 	/// </summary>
-	public class LiteEmpleadosRepository : LiteGeneralRepository, IRepository<LiteEmpleados>
+	public class LiteEmpleadosRepository : LiteGeneralRepository<LiteEmpleados>, IRepository<LiteEmpleados>
 	{
 		public LiteEmpleadosRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

@@ -12,7 +12,7 @@ namespace LiteRepository.Classes.Repository
 	/// Reads the periods in which employees are blocked from access, from EMPLEADOS_SIN_ACCESO plus
 	/// the company suffix.
 	/// </summary>
-	public class LiteEmpleadosSinAccesoRepository : LiteGeneralRepository, IRepository<LiteEmpleadosSinAcceso>
+	public class LiteEmpleadosSinAccesoRepository : LiteGeneralRepository<LiteEmpleadosSinAcceso>, IRepository<LiteEmpleadosSinAcceso>
 	{
 		public LiteEmpleadosSinAccesoRepository(DbSettings databaseSettings)
 			: base(databaseSettings)

@@ -11,11 +11,19 @@ namespace LiteRepository.Classes.Repository
 	/// Lists all companies; unlike the other repositories the EMPRESAS table has no CompanyId
 	/// suffix.
 	/// </summary>
-	public class LiteEmpresasRepository : LiteGeneralRepository, IRepository<LiteEmpresas>
+	public class LiteEmpresasRepository : LiteGeneralRepository<LiteEmpresas>, IRepository<LiteEmpresas>
 	{
 		public LiteEmpresasRepository(DbSettings databaseSettings)
 			: base(databaseSettings)
 		{ }
+
+		/// <summary>
+		/// EMPRESAS has no CompanyId suffix.
+		/// </summary>
+		protected override string GetTableName(string companyId = null)
+		{
+			return "EMPRESAS";
+		}
 
 		/// <summary>
 		/// The predicate is ignored; every company is returned.
