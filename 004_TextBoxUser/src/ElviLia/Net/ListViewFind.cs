@@ -33,13 +33,15 @@ namespace TextBoxUser.ElviLia.Net {
         public int FindItem(
 
         string buscar, FindItemFlags flags, int iStart) {
-            // The native control reads this struct, so the field order must not change.
-            tagLVFINDINFO lvfi = default(tagLVFINDINFO);
-            lvfi.flags = flags;
-            lvfi.psz = buscar;
+            // Mono's ListView does not answer LVM_FINDITEM (its user32 SendMessage returns 0), so
+            // the ListView's own search does the job: whole text or its start, ignoring case.
             // iStart of -1 searches from the first item; otherwise the search begins after that
-            // index.
-            return SendMessage(Handle, LVM_FINDITEM, iStart, ref lvfi);
+            // index, and ContSearching goes on from the first item when nothing follows.
+            bool prefix = (flags & FindItemFlags.StartsWith) != 0;
+            ListViewItem item = iStart + 1 < Items.Count ? FindItemWithText(buscar, false, iStart + 1, prefix) : null;
+            if (item == null && (flags & FindItemFlags.ContSearching) != 0 && Items.Count > 0)
+                item = FindItemWithText(buscar, false, 0, prefix);
+            return item == null ? -1 : item.Index;
         }
         private struct tagLVFINDINFO {
             public FindItemFlags flags;
