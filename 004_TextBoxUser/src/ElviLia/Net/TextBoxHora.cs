@@ -72,9 +72,8 @@ namespace TextBoxUser.ElviLia.Net {
         protected override void OnEnter(EventArgs e) {
 
             if (!boolRevuelta) {
-                // Drops the colon at position 3, so 09:30 becomes 0930; four-digit text is left
-                // unchanged by this cut.
-                Text = Strings.Mid(Text, 1, 2) + Strings.Mid(Text, 4, 2);
+                // Drops the colon, so 09:30 becomes 0930; four-digit text is left unchanged.
+                Text = Text.Replace(":", "");
                 MaxLength = 4;
             }
             boolRevuelta = false;
