@@ -10,6 +10,11 @@ namespace BD
     {
         #region Private Methods
 
+        static ConnectionSettings()
+        {
+            UpdateConfigFile();
+        }
+
         private static void UpdateConfigFile()
         {
             //Solo si el archivo no existe

@@ -673,7 +673,7 @@ namespace BD
                     string.Concat("SELECT * FROM ", table.ToUpper(), " WHERE ROWNUM = 1");
                     break;
             }
-            p.Query("SELECT * FROM " + table.ToUpper());
+            p.Query("SELECT * FROM " + table);
             for (var i = 0; retV == FieldExists.FieldNotExists && i < p.FieldCount; i++)
             {
                 if (p.GetFieldName(i).ToUpper() == field.ToUpper())

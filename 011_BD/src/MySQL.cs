@@ -769,7 +769,7 @@ namespace BD
             {
                 if (transaction == null)
                 {
-                    transaction = transactionCnn.BeginTransaction(IsolationLevel.Snapshot);
+                    transaction = transactionCnn.BeginTransaction();
                 }
                 return true;
             }

@@ -35,6 +35,7 @@ namespace BD
             m_dbSettings = databaseSettings;
             m_companyId = databaseSettings.CompanyId;
             ObtainConnectionString(databaseSettings.User, databaseSettings.Password, databaseSettings.Database, (int)databaseSettings.DbAuthentificationSystem, databaseSettings.ServerAddress);
+            CurrentServer = ServerType.Access;
         }
         #endregion
 

@@ -24,6 +24,7 @@ namespace BD
       ObtainConnectionString(databaseSettings.User, databaseSettings.Password,
                              databaseSettings.Database, (int) databaseSettings.DbAuthentificationSystem,
                              databaseSettings.ServerAddress);
+      CurrentServer = ServerType.MySql;
     }
 
     public override bool CreateDatabase(string databaseName)
@@ -217,15 +218,15 @@ namespace BD
 
     public override TELVORIA Previous(string table, string idField, string idValue)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC", table, idField, EscapeSqliteLiteral(idValue));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} DESC", table, idField);
+        query = string.Format("SELECT * FROM {0} ORDER BY {1} DESC LIMIT 1", table, idField);
         invalidCurrent.Query(query);
       }
 
@@ -234,15 +235,15 @@ namespace BD
 
     public override TELVORIA Previous(string table, string idField, string idValue, string constantKey, string constantValue)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC", table, idField, EscapeSqliteLiteral(idValue), constantKey, EscapeSqliteLiteral(constantValue));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue), constantKey, EscapeSqliteLiteral(constantValue));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC", table, constantKey, EscapeSqliteLiteral(constantValue), idField);
+        query = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC LIMIT 1", table, constantKey, EscapeSqliteLiteral(constantValue), idField);
         invalidCurrent.Query(query);
       }
 
@@ -251,15 +252,15 @@ namespace BD
 
     public override TELVORIA PreviousReport(string table, string idField, string idValue, string idType)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC", table, idField, EscapeSqliteLiteral(idValue), EscapeSqliteLiteral(idType));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue), EscapeSqliteLiteral(idType));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC", table, EscapeSqliteLiteral(idType), idField);
+        query = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC LIMIT 1", table, EscapeSqliteLiteral(idType), idField);
         invalidCurrent.Query(query);
       }
 
@@ -273,15 +274,15 @@ namespace BD
 
     public override TELVORIA Next(string table, string idField, string idValue)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC", table, idField, EscapeSqliteLiteral(idValue));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} ASC", table, idField);
+        query = string.Format("SELECT * FROM {0} ORDER BY {1} ASC LIMIT 1", table, idField);
         invalidCurrent.Query(query);
       }
 
@@ -290,15 +291,15 @@ namespace BD
 
     public override TELVORIA Next(string table, string idField, string idValue, string constantKey, string constantValue)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC", table, idField, EscapeSqliteLiteral(idValue), constantKey, EscapeSqliteLiteral(constantValue));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue), constantKey, EscapeSqliteLiteral(constantValue));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC", table, constantKey, EscapeSqliteLiteral(constantValue), idField);
+        query = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC LIMIT 1", table, constantKey, EscapeSqliteLiteral(constantValue), idField);
         invalidCurrent.Query(query);
       }
 
@@ -307,15 +308,15 @@ namespace BD
 
     public override TELVORIA NextReport(string table, string idField, string idValue, string idType)
     {
-      string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC", table, idField, EscapeSqliteLiteral(idValue), EscapeSqliteLiteral(idType));
+      string query = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC LIMIT 1", table, idField, EscapeSqliteLiteral(idValue), EscapeSqliteLiteral(idType));
 
-      NSSQLite invalidCurrent = new NSSQLite(m_dbSettings);
+      NSMySQL invalidCurrent = new NSMySQL(m_dbSettings);
       invalidCurrent.Query(query);
 
       if (!invalidCurrent.HasRows && !invalidCurrent.HasErrors)
       {
         invalidCurrent.CloseReader();
-        query = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC", table, EscapeSqliteLiteral(idType), idField);
+        query = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC LIMIT 1", table, EscapeSqliteLiteral(idType), idField);
         invalidCurrent.Query(query);
       }
 
@@ -538,7 +539,7 @@ namespace BD
           {
             transactionCnn = new MySqlConnection(connectionString);
             transactionCnn.Open();
-            transaction = transactionCnn.BeginTransaction(m_transactionIsolationLevel);
+            transaction = transactionCnn.BeginTransaction();
           }
           MySqlCommand cmd = new MySqlCommand(query, transactionCnn, transaction);
           m_dr = cmd.ExecuteReader();
@@ -734,7 +735,7 @@ namespace BD
         {
           transactionCnn = new MySqlConnection(connectionString);
           transactionCnn.Open();
-          transaction = transactionCnn.BeginTransaction(m_transactionIsolationLevel);
+          transaction = transactionCnn.BeginTransaction();
         }
 
         object result;

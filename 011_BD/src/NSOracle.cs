@@ -20,6 +20,7 @@ namespace BD
             m_companyId = settings.CompanyId;
             ObtainConnectionString(settings.User, settings.Password, settings.Database, (int)settings.DbAuthentificationSystem,
                 settings.ServerAddress);
+            CurrentServer = ServerType.Oracle;
         }
 
         private bool IsOpen()

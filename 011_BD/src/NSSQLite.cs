@@ -192,14 +192,14 @@ namespace BD
 
         public override TELVORIA Previous(string table, string idField, string idValue)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC", table, idField, idValue?.Replace("'", "''"));
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC LIMIT 1", table, idField, idValue?.Replace("'", "''"));
 
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} DESC", table, idField);
+                sql = string.Format("SELECT * FROM {0} ORDER BY {1} DESC LIMIT 1", table, idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -207,14 +207,14 @@ namespace BD
 
         public override TELVORIA Previous(string table, string idField, string idValue, string constantKey, string constantValue)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC", table, idField, idValue?.Replace("'", "''"), constantKey, constantValue?.Replace("'", "''"));
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC LIMIT 1", table, idField, idValue?.Replace("'", "''"), constantKey, constantValue?.Replace("'", "''"));
 
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC", table, constantKey, constantValue?.Replace("'", "''"), idField);
+                sql = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC LIMIT 1", table, constantKey, constantValue?.Replace("'", "''"), idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -222,13 +222,13 @@ namespace BD
 
         public override TELVORIA PreviousReport(string table, string idField, string idValue, string idType)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC", table, idField, idValue?.Replace("'", "''"), idType?.Replace("'", "''"));
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC LIMIT 1", table, idField, idValue?.Replace("'", "''"), idType?.Replace("'", "''"));
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC", table, idType?.Replace("'", "''"), idField);
+                sql = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC LIMIT 1", table, idType?.Replace("'", "''"), idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -241,13 +241,13 @@ namespace BD
 
         public override TELVORIA Next(string table, string idField, string idValue)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC", table, idField, idValue?.Replace("'", "''"));
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC LIMIT 1", table, idField, idValue?.Replace("'", "''"));
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} ASC", table, idField);
+                sql = string.Format("SELECT * FROM {0} ORDER BY {1} ASC LIMIT 1", table, idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -255,13 +255,13 @@ namespace BD
 
         public override TELVORIA Next(string table, string idField, string idValue, string constantKey, string constantValue)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC", table, idField, idValue?.Replace("'", "''"), constantKey, constantValue?.Replace("'", "''"));
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC LIMIT 1", table, idField, idValue?.Replace("'", "''"), constantKey, constantValue?.Replace("'", "''"));
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC", table, constantKey, constantValue?.Replace("'", "''"), idField);
+                sql = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC LIMIT 1", table, constantKey, constantValue?.Replace("'", "''"), idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -269,13 +269,13 @@ namespace BD
 
         public override TELVORIA NextReport(string table, string idField, string idValue, string idType)
         {
-            string sql = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC", table, idField, idValue?.Replace("'", "''"), idType?.Replace("'", "''"));
-            NSSQLServer dbms = new NSSQLServer(m_dbSettings);
+            string sql = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC LIMIT 1", table, idField, idValue?.Replace("'", "''"), idType?.Replace("'", "''"));
+            NSSQLite dbms = new NSSQLite(m_dbSettings);
             dbms.Query(sql);
             if (!dbms.HasRows && !dbms.HasErrors)
             {
                 dbms.CloseReader();
-                sql = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC", table, idType?.Replace("'", "''"), idField);
+                sql = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC LIMIT 1", table, idType?.Replace("'", "''"), idField);
                 dbms.Query(sql);
             }
             return dbms;
@@ -469,6 +469,7 @@ namespace BD
             {
                 this.transactionCnn.Close();
                 this.transactionCnn.Dispose();
+                this.transactionCnn = null;
             }
         }
 
@@ -745,9 +746,9 @@ namespace BD
             return true;
         }
 
-        private static string connectionString = string.Empty;
+        private string connectionString = string.Empty;
 
-        public static string ConnectionString
+        public string ConnectionString
         {
             get
             {

@@ -59,7 +59,7 @@ namespace BD
         /// <returns>Verdadero si se ha creado bien.</returns>
         public static bool CreateDatabase(string databaseName)
         {
-            SQLiteConnection.CreateFile("MyDatabase.sqlite");
+            SQLiteConnection.CreateFile(databaseName);
             return (true);
         }
         /// <summary>

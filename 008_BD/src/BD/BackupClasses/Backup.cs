@@ -1485,7 +1485,7 @@ namespace BD.BackupClasses
 
                                 case ("TIPOMENSAJE"):
 
-                                    if (int.Parse(val[1]) == 13 && int.Parse(val[1]) == 14) {
+                                    if (int.Parse(val[1]) == 13 || int.Parse(val[1]) == 14) {
                                     
                                         break;
                                     }
@@ -1766,7 +1766,7 @@ namespace BD.BackupClasses
 
                                 if (value[0].ToUpper() == "TIPOMENSAJE") {
 
-                                    if (int.Parse(value[1]) != 13 || int.Parse(value[1]) != 14) {
+                                    if (int.Parse(value[1]) != 13 && int.Parse(value[1]) != 14) {
 
                                         ignoreSaveChanges = true;
                                         continue;
