@@ -569,7 +569,7 @@ namespace Utils
                 access = BD.IDB.Scalar(string.Format("SELECT COUNT(*) FROM PERFILES_FORZAR_ACCESO{0} WHERE IdPerfil = '{1}' AND Publico = 0 " +
                     "AND IdTipoDia = '{2}' AND ((Desde < Hasta AND Desde <='{3}' AND Hasta >= '{3}') " +
                     "OR (Desde > Hasta AND ((Desde <='{3}' AND Hasta <= '{3}') " +
-                    "OR (Desde <='{3}' AND Hasta <= '{3}'))))",
+                    "OR (Desde >='{3}' AND Hasta >= '{3}'))))",
                     companyId, EscapeSql(employeeId), EscapeSql(dayType), EscapeSql(time)));
             return access;
         }

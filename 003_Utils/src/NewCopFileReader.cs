@@ -75,7 +75,7 @@ namespace Utils
 
         /// <summary>
         /// Fields are employee, date, time, terminal, incident; a line with fewer than five fields
-        /// throws and fails the whole load.
+        /// (a blank one too) gives an empty Check, which the load drops.
         /// </summary>
         protected override Check NewCheck(string line, int group)
         {
@@ -86,6 +86,7 @@ namespace Utils
             Check check = new Check();
             string[] field = line.Split('\t');
             string terminal, incident;
+            if (field.Length < 5) return check;
 
             if (_software == Software.ZkTimePro)
             {

@@ -46,8 +46,9 @@ namespace Utils
                     // so if the length is another, it's a check line
                     if (lines[i].Length != 12)
                     {
-                        // Every non-header line is cut to 25 characters, so a line shorter than 25
-                        // throws and the whole load fails through the general catch.
+                        // Every non-header line is cut to 25 characters; a shorter line (a blank
+                        // one too) holds no check and is skipped.
+                        if (lines[i].Length < 25) continue;
                         lines[i] = lines[i].Substring(0, 25);
                         // Lines whose first five characters match no employee name are dropped
                         // silently.

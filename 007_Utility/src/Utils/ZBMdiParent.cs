@@ -41,7 +41,8 @@ namespace Utils
             // Growing the rectangle by two pixels on each side lets the image cover the client's
             // border.
             r.Inflate(2, 2);
-            Image img = Image.FromFile(appPath + "Fondo.jpg");
+            // The full path has the system's separators (the drawing library gets the name as it is).
+            Image img = Image.FromFile(Path.GetFullPath(appPath + "Fondo.jpg"));
             g.DrawImage(img, r);
             img.Dispose();
             string configFile = appPath + "Data.ini";

@@ -386,7 +386,7 @@ namespace Utility.Clases.EmployeesUSB
             i = 0;
             for (; i < user.Name.Length; i++)
             {
-                if (user.Name[i] == 0 || Char.IsLetter((char)user.Name[0]))
+                if (user.Name[i] == 0 || !Char.IsLetter((char)user.Name[0]))
                 {
                     break;
                 }
@@ -425,11 +425,9 @@ namespace Utility.Clases.EmployeesUSB
                     break;
             }
             //Employee card
-            int cardNumber = 0;
-            // Byte j is weighted by 10 to the power j, so bytes {4, 2} give 4 + 2*10 = 24, stored
-            // as "0000000024".
-            for (int j = user.Card.Length - 1; j >= 0; j--)
-                cardNumber += (user.Card[j] * Power(10, j));
+            // The four bytes are the little-endian number the export writes, so bytes {24, 0, 0, 0}
+            // give 24, stored as "0000000024".
+            uint cardNumber = BitConverter.ToUInt32(user.Card, 0);
             // A card of zero is stored as an empty string rather than a padded run of zeros.
             if (cardNumber == 0)
             {
