@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
+// Graphics.X(...) in this file are the shared drawing helpers, not System.Drawing.Graphics.
+using Graphics = ZBCommonControls.DrawingHelper;
 
 namespace ZBCommonControls
 {
@@ -84,6 +86,13 @@ namespace ZBCommonControls
         /// 控件是否为选定状态
         /// </summary>
         private bool _selectable = true;
+
+        /// <summary>
+        /// 背景纹理
+        /// </summary>
+        private Image _backgroundTexture = null;
+
+        private bool _invalidateStyles = false;
 
         #endregion
 
@@ -256,6 +265,36 @@ namespace ZBCommonControls
             {
                 _styleDisabled = value;
                 Invalidate(CreateRegion());
+            }
+        }
+
+        /// <summary>
+        /// Image tiled over the button's fill; null paints the gradient only.
+        /// </summary>
+        [Category("Appearance"), Browsable(true)]
+        public Image BackgroundTexture
+        {
+            get { return _backgroundTexture; }
+            set
+            {
+                _backgroundTexture = value;
+                Invalidate(CreateRegion());
+            }
+        }
+
+        /// <summary>
+        /// Setting it to true repaints the button with its current styles, after their fields were
+        /// changed one by one.
+        /// </summary>
+        [Category("Appearance"), Browsable(true)]
+        public bool InvalidateStyles
+        {
+            get { return _invalidateStyles; }
+            set
+            {
+                _invalidateStyles = value;
+                if (value)
+                    Invalidate(CreateRegion());
             }
         }
         #endregion
@@ -489,8 +528,13 @@ namespace ZBCommonControls
             Rectangle fillRect = new Rectangle(1, 1, Width - 3, Height - 3);
             GraphicsPath fillPath = Graphics.GetRoundedRectanglePath(fillRect, _corners);
             e.Graphics.FillPath(Graphics.GetGradientBrush(fillRect, style.GradientStyle), fillPath);
+            if (_backgroundTexture != null)
+            {
+                using (TextureBrush texture = new TextureBrush(_backgroundTexture))
+                    e.Graphics.FillPath(texture, fillPath);
+            }
 
-            Pen borderPen = new Pen(style.BorderColor);
+            Pen borderPen = new Pen(style.BorderColor, style.BorderWidth);
             if (style.ShowBorder)
             {
                 // The highlight rings use radii one smaller than the fill so their curves stay
@@ -522,7 +566,7 @@ namespace ZBCommonControls
             // box extends past the right and bottom edges by the left and top padding. With
             // padding 1 on a 75x23 button the box is (1,1) 73x21.
             Rectangle buttonTextRect = new Rectangle(_textPadding.Left, _textPadding.Top, Width - 1 - _textPadding.Right, Height - 1 - _textPadding.Bottom);
-            e.Graphics.DrawString(_text, Font, new SolidBrush(style.TextColor), buttonTextRect, Graphics.SetStringFormat(_textAlign));
+            e.Graphics.DrawString(_text, style.Font ?? Font, new SolidBrush(style.TextColor), buttonTextRect, Graphics.SetStringFormat(_textAlign));
 
             if (_icon != null)
             {
@@ -569,10 +613,11 @@ namespace ZBCommonControls
         /// 生成区域放回
         /// </summary>
         /// <returns></returns>
-        private Region CreateRegion()
+        private Rectangle CreateRegion()
         {
-            Region region = this.Region;
-            return region;
+            // The client area, which .NET repaints for a null Region: Mono's Invalidate(Region)
+            // does not take null, and creates the handle of a control not yet on a form.
+            return this.ClientRectangle;
         }
 
         protected override void OnMouseEnter(EventArgs e)

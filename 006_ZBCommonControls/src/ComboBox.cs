@@ -28,7 +28,15 @@ namespace ZBCommonControls
 		private string _selectedKey;
 		private EventHandler SelectedIndexChangedEvent;
 		private Color _backColor;
-		private Color _foreColor;
+		// Look of each state; the colours below are kept in them, so the colour properties and
+		// the styles set by the form designer are the same values.
+		private StyleInputProperty _styleNormal = new StyleInputProperty();
+		private StyleInputProperty _styleFocused = new StyleInputProperty();
+		private StyleInputProperty _styleError = new StyleInputProperty();
+		private StyleInputProperty _styleDisabled = new StyleInputProperty();
+		private Image _backgroundTexture;
+		private bool _invalidateStyles;
+		private Color _foreColor { get { return _styleNormal.TextColor; } set { _styleNormal.TextColor = value; } }
 
 		public struct ShadowGradient
 		{
@@ -77,6 +85,10 @@ namespace ZBCommonControls
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			SetStyle(ControlStyles.ResizeRedraw, true);
 			SetStyle(ControlStyles.Opaque, false);
+			_FocusedBorderColor = Color.Orange;
+			_ErrorColor = Color.FromArgb(254, 243, 228);
+			_styleDisabled.BackColor = Color.WhiteSmoke;
+			_styleDisabled.TextColor = SystemColors.GrayText;
 			container = new DropDownContainer();
 			activationListener = new ActivationListener(this);
 			isDictionaryReady = false;
@@ -122,7 +134,7 @@ namespace ZBCommonControls
 			}
 		}
 
-		private Color _FocusedBorderColor = Color.Orange;
+		private Color _FocusedBorderColor { get { return _styleFocused.BorderColor; } set { _styleFocused.BorderColor = value; } }
 		public virtual Color BorderColor
 		{
 			get { return _BorderColor; }
@@ -133,7 +145,76 @@ namespace ZBCommonControls
 			}
 		}
 
-		private Color _BorderColor = Color.Black;
+		private Color _BorderColor { get { return _styleNormal.BorderColor; } set { _styleNormal.BorderColor = value; } }
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleNormal
+		{
+			get { return _styleNormal; }
+			set { _styleNormal = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleFocused
+		{
+			get { return _styleFocused; }
+			set { _styleFocused = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleError
+		{
+			get { return _styleError; }
+			set { _styleError = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleDisabled
+		{
+			get { return _styleDisabled; }
+			set { _styleDisabled = value; Invalidate(); }
+		}
+
+		/// <summary>
+		/// Image tiled over the background; null paints the style's colour only.
+		/// </summary>
+		public Image BackgroundTexture
+		{
+			get { return _backgroundTexture; }
+			set { _backgroundTexture = value; Invalidate(); }
+		}
+
+		/// <summary>
+		/// Setting it to true repaints the control with its current styles, after their fields
+		/// were changed one by one.
+		/// </summary>
+		public bool InvalidateStyles
+		{
+			get { return _invalidateStyles; }
+			set
+			{
+				_invalidateStyles = value;
+				if (value)
+					Invalidate();
+			}
+		}
+
+		/// <summary>
+		/// Style of the state the control is in: disabled, in error, focused or normal.
+		/// </summary>
+		private StyleInputProperty CurrentStyle
+		{
+			get
+			{
+				if (!Enabled)
+					return _styleDisabled;
+				if (Error)
+					return _styleError;
+				if (Focused)
+					return _styleFocused;
+				return _styleNormal;
+			}
+		}
 		[DefaultValue(typeof(Color), "White")]
 		[Localizable(true)]
 		public new Color BackColor
@@ -335,7 +416,7 @@ namespace ZBCommonControls
 			}
 		}
 
-		private Color _ErrorColor = Color.FromArgb(254, 243, 228);
+		private Color _ErrorColor { get { return _styleError.BorderColor; } set { _styleError.BorderColor = value; } }
 		protected override Cursor DefaultCursor
 		{
 			get { return Cursors.Hand; }
@@ -448,12 +529,11 @@ namespace ZBCommonControls
 			DrawInnerBorder(e);
 			DrawOuterBorder(e);
 			
-			Brush td = new SolidBrush(TextColor);
+			Brush td = new SolidBrush(CurrentStyle.TextColor);
 			StringFormat sFormat = new StringFormat();
 			sFormat.FormatFlags = StringFormatFlags.NoWrap;
 			sFormat.Trimming = StringTrimming.EllipsisCharacter;
-			if (Enabled) e.Graphics.DrawString(Text, Font, td, textRect, sFormat);
-			else e.Graphics.DrawString(Text, Font, SystemBrushes.GrayText, textRect, sFormat);
+			e.Graphics.DrawString(Text, CurrentStyle.Font ?? Font, td, textRect, sFormat);
 
 			// The error marker takes the button's place, so the button is not painted while an
 			// error is shown.
@@ -478,12 +558,17 @@ namespace ZBCommonControls
 		{
 			base.OnPaintBackground(e);
 
-			Brush b;
-			if (Enabled == false) b = Brushes.WhiteSmoke;
-			else b = new SolidBrush(BackColor);
+			// Each state fills with its style's colour and gradient (disabled: WhiteSmoke unless
+			// set).
+			Brush b = DrawingHelper.GetGradientBrush(ClientRectangle, CurrentStyle.BackColor, CurrentStyle.GradientStyle);
 
 			GraphicsPath gp = GetPath(Width, Height);
 			e.Graphics.FillPath(b, gp);
+			if (_backgroundTexture != null)
+			{
+				using (TextureBrush texture = new TextureBrush(_backgroundTexture))
+					e.Graphics.FillPath(texture, gp);
+			}
 			
 			// Fills the 17-pixel strip on the right with a gradient and a dark divider line, which
 			// forms the error marker background.
@@ -674,7 +759,7 @@ namespace ZBCommonControls
 			int nWidth = Width;
 			int nHeight = Height;
 
-			Pen p = Focused == true ? new Pen(_FocusedBorderColor) : new Pen(BorderColor);
+			Pen p = new Pen(CurrentStyle.BorderColor, CurrentStyle.BorderWidth);
 			e.Graphics.DrawLine(p, 3, 1, nWidth - 4, 1);
 			e.Graphics.DrawLine(p, 3, nHeight - 2, nWidth - 4, nHeight - 2);
 
@@ -741,6 +826,8 @@ namespace ZBCommonControls
 							  };
 			GraphicsPath gp = new GraphicsPath();  
 			gp.AddLines(rounded);
+			// libgdiplus (Mono) makes an empty region from an open figure; GDI+ closes it.
+			gp.CloseFigure();
 			this.Region = new Region(gp);
 		}
 

@@ -177,7 +177,7 @@ namespace ZBCommonControls
             set
             {
                 _BackColor = value;
-                this.Invalidate(this.Region);
+                this.Invalidate();
             }
         }
 
@@ -314,7 +314,7 @@ namespace ZBCommonControls
                // raises no ValueChanged.
                if (IsNull)
                     IsNull = false;
-               Invalidate(this.Region);
+               Invalidate();
             }
         }
 
@@ -359,7 +359,7 @@ namespace ZBCommonControls
                 {
                     _format = value;
                     FindEditableText(value);
-                    this.Invalidate(Region);
+                    this.Invalidate();
                 }
             }
         }
@@ -489,7 +489,7 @@ namespace ZBCommonControls
         protected override void OnEnter(EventArgs e)
         {
             base.OnEnter(e);
-            this.Invalidate(this.Region);
+            this.Invalidate();
             // Entering the control removes any error marker.
             ClearError();            
         }
@@ -845,6 +845,8 @@ namespace ZBCommonControls
                         };
             GraphicsPath GP = new GraphicsPath();
             GP.AddLines(p);
+            // libgdiplus (Mono) makes an empty region from an open figure; GDI+ closes it.
+            GP.CloseFigure();
             this.Region = new Region(GP);
         }
 
@@ -879,7 +881,7 @@ namespace ZBCommonControls
             int SizeWidth = this.GetTextSize(g, this.Text, this.Font, this.Size).Width + 4;
             if (SizeWidth > this.Width - 4)
             {
-                int Pointer = SearchPointedChar(this.Width * 100 / SizeWidth, this.Width);
+                int Pointer = SearchPointedChar(Text.Length * this.Width / SizeWidth, this.Width);
                 return Text.Substring(0, Pointer);
             }
             else

@@ -20,6 +20,8 @@ namespace ZBCommonControls
         private Color _textColor = Color.Black;
         private Color _borderColor = Color.Black;
         private Color _dropDownColor = Color.Black;
+        private Font _font;
+        private int _borderWidth = 1;
 
         public StyleButtonProperty()
         { }
@@ -29,6 +31,33 @@ namespace ZBCommonControls
         {
             get { return _gradient; }
             set { _gradient = value; }
+        }
+
+        /// <summary>
+        /// The same gradient object as GradientStyle, under the name the form designer writes.
+        /// </summary>
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public GradientInfo GradientInfo
+        {
+            get { return _gradient; }
+            set { _gradient = value; }
+        }
+
+        /// <summary>
+        /// Font of the button text in this state; null uses the button's Font.
+        /// </summary>
+        [NotifyParentProperty(true), RefreshProperties(RefreshProperties.All)]
+        public Font Font
+        {
+            get { return _font; }
+            set { _font = value; }
+        }
+
+        [NotifyParentProperty(true), RefreshProperties(RefreshProperties.All)]
+        public int BorderWidth
+        {
+            get { return _borderWidth; }
+            set { _borderWidth = value; }
         }
 
         [NotifyParentProperty(true), RefreshProperties(RefreshProperties.All)]

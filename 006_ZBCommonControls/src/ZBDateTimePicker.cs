@@ -199,7 +199,7 @@ namespace ZBCommonControls
                 if (this._borders != value)
                 {
                     this._borders = value;
-                    this.Invalidate(this.Region);
+                    this.Invalidate();
                 }
             }
         }
@@ -213,7 +213,7 @@ namespace ZBCommonControls
             set
             {
                 this._focusedBorderColor = value;
-                this.Invalidate(this.Region);
+                this.Invalidate();
             }
         }
 
@@ -240,7 +240,7 @@ namespace ZBCommonControls
             set
             {
                 this._BackColor = value;
-                this.Invalidate(this.Region);
+                this.Invalidate();
             }
         }
 
@@ -260,7 +260,7 @@ namespace ZBCommonControls
             set
             {
                 this.dropDown.ForeColor = value;
-                this.Invalidate(this.Region);
+                this.Invalidate();
             }
         }
 
@@ -328,7 +328,7 @@ namespace ZBCommonControls
                     }
                     this.IsNull = false;
                     this.calendar.Value = value;
-                    this.Invalidate(this.Region);
+                    this.Invalidate();
                     if (this.ValueChanged != null)
                     {
                         this.ValueChanged(this, new EventArgs());
@@ -411,7 +411,7 @@ namespace ZBCommonControls
                 {
                     this._format = value;
                     this.FindEditableText(value);
-                    this.Invalidate(this.Region);
+                    this.Invalidate();
                 }
             }
         }
@@ -549,7 +549,7 @@ namespace ZBCommonControls
 
         #region Public Methods
 
-        [DefaultValue(Pabo.Calendar.YearDisplayMode.Text)]
+        [DefaultValue(Pabo.Calendar.YearDisplayMode.Label)]
         [Description("Indicates wether the year should be displayed in calendar's header as text or in up-down number box.")]
         public Pabo.Calendar.YearDisplayMode YearDisplayMethod
         {
@@ -1014,7 +1014,7 @@ namespace ZBCommonControls
             // Text wider than the control is cut to the prefix that fits.
             if (width > (this.Width - 4))
             {
-                int visibleChars = this.SearchPointedChar((this.Width * 100) / width, this.Width);
+                int visibleChars = this.SearchPointedChar((this.Text.Length * this.Width) / width, this.Width);
                 return this.Text.Substring(0, visibleChars);
             }
             return this.Text;
@@ -1076,6 +1076,8 @@ namespace ZBCommonControls
             Point[] Region = { new Point(2, 0), new Point(0, 2), new Point(0, _y - 3), new Point(3, _y), new Point(_x - 3, _y), new Point(_x, _y - 3), new Point(_x, 2), new Point(_x - 2, 0) };
             GraphicsPath Clippings = new GraphicsPath();
             Clippings.AddLines(Region);
+            // libgdiplus (Mono) makes an empty region from an open figure; GDI+ closes it.
+            Clippings.CloseFigure();
             this.Region = new Region(Clippings);
         }
 

@@ -23,11 +23,20 @@ namespace ZBCommonControls
 
 		private ToolTip error;
 
-        private Color _foreColor;
-		private Color _DisabledForeColor = Color.Black;
-		private Color _FocusedBorderColor = Color.Orange;
-		private Color _BorderColor = Color.Black;
-		private Color _ErrorColor = Color.FromArgb(254,243,228);
+		// Look of each state; the colours below are kept in them, so the colour properties and
+		// the styles set by the form designer are the same values.
+		private StyleInputProperty _styleNormal = new StyleInputProperty();
+		private StyleInputProperty _styleFocused = new StyleInputProperty();
+		private StyleInputProperty _styleError = new StyleInputProperty();
+		private StyleInputProperty _styleDisabled = new StyleInputProperty();
+		private Image _backgroundTexture;
+		private bool _invalidateStyles;
+
+		private Color _foreColor { get { return _styleNormal.TextColor; } set { _styleNormal.TextColor = value; } }
+		private Color _DisabledForeColor { get { return _styleDisabled.TextColor; } set { _styleDisabled.TextColor = value; } }
+		private Color _FocusedBorderColor { get { return _styleFocused.BorderColor; } set { _styleFocused.BorderColor = value; } }
+		private Color _BorderColor { get { return _styleNormal.BorderColor; } set { _styleNormal.BorderColor = value; } }
+		private Color _ErrorColor { get { return _styleError.BorderColor; } set { _styleError.BorderColor = value; } }
 		private BorderStyle _Border = BorderStyle.Fixed3D;
 
         /// <summary>
@@ -48,6 +57,9 @@ namespace ZBCommonControls
 			SetStyle(ControlStyles.ResizeRedraw , true);
 			SetStyle(ControlStyles.Opaque, false);
 
+			_FocusedBorderColor = Color.Orange;
+			_ErrorColor = Color.FromArgb(254,243,228);
+			_styleDisabled.BackColor = Color.WhiteSmoke;
 
 			control = new MyTextBox();
 			control.BorderStyle = BorderStyle.None;
@@ -57,6 +69,75 @@ namespace ZBCommonControls
 
 			control.KeyPress += new KeyPressEventHandler(control_KeyPress);
 			control.TextChanged +=new EventHandler(control_TextChanged);
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleNormal
+		{
+			get { return _styleNormal; }
+			set { _styleNormal = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleFocused
+		{
+			get { return _styleFocused; }
+			set { _styleFocused = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleError
+		{
+			get { return _styleError; }
+			set { _styleError = value; Invalidate(); }
+		}
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		public StyleInputProperty StyleDisabled
+		{
+			get { return _styleDisabled; }
+			set { _styleDisabled = value; Invalidate(); }
+		}
+
+		/// <summary>
+		/// Image tiled over the background; null paints the style's colour only.
+		/// </summary>
+		public Image BackgroundTexture
+		{
+			get { return _backgroundTexture; }
+			set { _backgroundTexture = value; Invalidate(); }
+		}
+
+		/// <summary>
+		/// Setting it to true repaints the control with its current styles, after their fields
+		/// were changed one by one.
+		/// </summary>
+		public bool InvalidateStyles
+		{
+			get { return _invalidateStyles; }
+			set
+			{
+				_invalidateStyles = value;
+				if (value)
+					Invalidate();
+			}
+		}
+
+		/// <summary>
+		/// Style of the state the control is in: disabled, in error, focused or normal.
+		/// </summary>
+		private StyleInputProperty CurrentStyle
+		{
+			get
+			{
+				if (!Enabled)
+					return _styleDisabled;
+				if (Error)
+					return _styleError;
+				if (Focused)
+					return _styleFocused;
+				return _styleNormal;
+			}
 		}
 
 		public int MaxLength
@@ -299,9 +380,10 @@ namespace ZBCommonControls
 			}
 			set
 			{
-				// The outer control stays transparent; only the inner box carries the color, and
-				// painting reads it back from there.
+				// The outer control stays transparent; the inner box and StyleNormal carry the
+				// color, and painting reads it from the state's style.
 				base.BackColor = Color.Transparent;
+				_styleNormal.BackColor = value;
 				control.BackColor = value;
 				Invalidate();
 			}
@@ -539,14 +621,14 @@ namespace ZBCommonControls
 				    else
 				        buff = String.Empty.PadLeft(Text.Length,control.PasswordChar);
 
-				    Brush vBrush = Enabled ? new SolidBrush(TextColor) : new SolidBrush(DisabledForeColor);
+				    Brush vBrush = new SolidBrush(CurrentStyle.TextColor);
 				    // The width reserves 24 px on the right when not in error; in error it uses
 				    // Width - 4.
 				    RectangleF vRect = new RectangleF(3, 3, this.Error ? this.Width - 4 : this.Width - 24, this.Height - 3);
 				    StringFormat vFormat = new StringFormat(StringFormatFlags.LineLimit);
 				    vFormat.Trimming = StringTrimming.EllipsisCharacter;
 
-				    e.Graphics.DrawString(buff, Font, vBrush, vRect,vFormat);
+				    e.Graphics.DrawString(buff, CurrentStyle.Font ?? Font, vBrush, vRect,vFormat);
 
 				    if (this.Error)
 				    {
@@ -566,17 +648,19 @@ namespace ZBCommonControls
 		{
 			base.OnPaintBackground (pevent);
 
-			Brush vBrush;
-			// Disabled controls get a fixed WhiteSmoke background regardless of BackColor.
-			if (Enabled)
-				vBrush = new SolidBrush(BackColor);
-			else
-				vBrush = Brushes.WhiteSmoke;
+			// Each state fills with its style's colour and gradient, so disabled controls get
+			// StyleDisabled's background (WhiteSmoke unless set) regardless of BackColor.
+			StyleInputProperty style = CurrentStyle;
+			ApplyStyle(style);
+			Brush vBrush = DrawingHelper.GetGradientBrush(this.ClientRectangle, style.BackColor, style.GradientStyle);
+			TextureBrush vTexture = _backgroundTexture != null ? new TextureBrush(_backgroundTexture) : null;
 
 			if (this.Border == BorderStyle.Fixed3D)
 			{
 				GraphicsPath vPath = GetPath(this.Width ,this.Height );
 				pevent.Graphics.FillPath(vBrush,vPath);
+				if (vTexture != null)
+					pevent.Graphics.FillPath(vTexture,vPath);
 
 				if (Error)
 				{
@@ -609,7 +693,23 @@ namespace ZBCommonControls
 			else
 			{
 				pevent.Graphics.FillRectangle(vBrush,new Rectangle(0,0,this.Width,this.Height));
+				if (vTexture != null)
+					pevent.Graphics.FillRectangle(vTexture,new Rectangle(0,0,this.Width,this.Height));
 			}
+		}
+
+		/// <summary>
+		/// The inner box takes the state's colours and font, so it matches the painted background.
+		/// </summary>
+		private void ApplyStyle(StyleInputProperty style)
+		{
+			Font font = style.Font ?? Font;
+			if (control.BackColor != style.BackColor)
+				control.BackColor = style.BackColor;
+			if (control.ForeColor != style.TextColor)
+				control.ForeColor = style.TextColor;
+			if (!control.Font.Equals(font))
+				control.Font = font;
 		}
 		
 		/// <summary>
@@ -685,17 +785,14 @@ namespace ZBCommonControls
 		}
 
 		/// <summary>
-		/// Draws a 1 px frame with cut corners two pixels inside the edge, colored by focus.
+		/// Draws the frame with cut corners two pixels inside the edge, in the colour and width of the
+		/// state's style.
 		/// </summary>
 		private void DrawInnerBorder(PaintEventArgs e)
 		{
 			int width = this.Width;
 			int height = this.Height;
-			Pen vPen;
-			if (Focused)                        
-				vPen = new Pen(_FocusedBorderColor);
-			else
-                vPen = new Pen(BorderColor);
+			Pen vPen = new Pen(CurrentStyle.BorderColor, CurrentStyle.BorderWidth);
 
             e.Graphics.DrawLine(vPen, 3, 1, width - 4, 1);
             e.Graphics.DrawLine(vPen, 3, height-2, width - 4, height-2);
@@ -765,6 +862,8 @@ namespace ZBCommonControls
 
 			GraphicsPath vPath = new GraphicsPath();
 			vPath.AddLines(points);
+			// libgdiplus (Mono) makes an empty region from an open figure; GDI+ closes it.
+			vPath.CloseFigure();
 			this.Region = new Region(vPath);
 		}
 

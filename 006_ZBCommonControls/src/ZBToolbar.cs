@@ -5,6 +5,8 @@ using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Globalization;
 using System.Drawing.Design;
+// Graphics.X(...) in this file are the shared drawing helpers, not System.Drawing.Graphics.
+using Graphics = ZBCommonControls.DrawingHelper;
 
 
 namespace ZBCommonControls
@@ -371,12 +373,12 @@ namespace ZBCommonControls
         }
 
         /// <summary>
-        /// Returns the current Region; when it is null the Invalidate calls repaint the whole
-        /// control.
+        /// Returns the client area, so the Invalidate calls repaint the whole control, as .NET does
+        /// for a null Region (Mono's Invalidate(Region) does not take null).
         /// </summary>
-        private Region CreateRegion()
+        private Rectangle CreateRegion()
         {
-            return Region;
+            return ClientRectangle;
         }
 
         /// <summary>
