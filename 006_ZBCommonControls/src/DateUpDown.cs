@@ -51,9 +51,10 @@ namespace ZBCommonControls
         private bool _isNull;
         private bool _hideWhenDisabled = false;
         /// <summary>
-        /// maxHours is set only by NotNullFormat: 1000 for "hhh" formats, otherwise 24.
+        /// maxHours is set by NotNullFormat: 1000 for "hhh" formats, otherwise 24, as for the
+        /// default "hh:mm:ss" (at 0 an hour took one digit and every step went back to 0).
         /// </summary>
-        private int maxGroup=-1,maxHours;
+        private int maxGroup=-1,maxHours=24;
         /// <summary>
         /// -1 means no group is selected.
         /// </summary>
@@ -854,7 +855,9 @@ namespace ZBCommonControls
         {
             // With HideWhenDisabled set, a disabled control shows no text at all.
             if (!Enabled && _hideWhenDisabled) return;
-            string text = DecideVisibleText(g);
+            // The pieces are cut from the whole text, as the unselected text is drawn: cut from the
+            // shortened text they ran past its end when the control is narrower than the text.
+            string text = Text;
             // The highlight is drawn only while focused. The text is drawn in three pieces so the
             // selected field can use the highlight colours.
             if (SelectionLength > 0 && this.Focused)

@@ -188,7 +188,8 @@ public class Mes : UserControl {
         for (int i = 0; i <= 6; i++) {
             WeekDays[i] = new Label();
             WeekDays[i].Name = "DiaSemana" + i;
-            WeekDays[i].Size = new Size(33, 13);
+            // 14 px reach the day cells at y = 30; at 13 px Mono's labels showed no text.
+            WeekDays[i].Size = new Size(33, 14);
             WeekDays[i].Location = new System.Drawing.Point(i * 33 + 1, 16);
             WeekDays[i].BackColor = Color.Red;
             switch (i) {
@@ -218,7 +219,7 @@ public class Mes : UserControl {
         }
         // Six labels are 33 wide and the last one is 32, so the seven fill the 232-wide background
         // together with the 1-pixel left offset.
-        WeekDays[6].Size = new Size(32, 13);
+        WeekDays[6].Size = new Size(32, 14);
     }
 
     /// <summary>

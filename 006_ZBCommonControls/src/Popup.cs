@@ -23,6 +23,9 @@ namespace ZBCommonControls
             host.Margin = Padding.Empty;
             host.Size = content.Size;
             Size = content.Size;
+            // The content keeps its own font: a drop-down's font is the menu font (11 pt under
+            // Mono), too big for the calendar's fixed cells.
+            Font = content.Font;
             Items.Add(host);
             _fadeTimer = new Timer();
             _fadeTimer.Interval = 20;

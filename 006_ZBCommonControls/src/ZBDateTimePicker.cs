@@ -571,6 +571,17 @@ namespace ZBCommonControls
 
         #region Private Methods
 
+        /// <summary>
+        /// The drop-down is not among the child controls, so it is disposed here; under Mono a
+        /// drop-down once shown and left to the finalizer crashes the process.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                this.dropDown.Dispose();
+            base.Dispose(disposing);
+        }
+
         private void calendar_DaySelected(object sender, Pabo.Calendar.DaySelectedEventArgs e)
         {
             // Picks from the calendar count only while it is open; choosing a day closes it.
@@ -976,7 +987,9 @@ namespace ZBCommonControls
 
         private void DrawText(Graphics g)
         {
-            string visibleText = this.DecideVisibleText(g);
+            // The pieces are cut from the whole text, as the unselected text is drawn: cut from the
+            // shortened text they ran past its end when the control is narrower than the text.
+            string visibleText = this.Text;
             StringFormat stringFormat = new StringFormat();
             stringFormat.FormatFlags = StringFormatFlags.LineLimit;
             stringFormat.Trimming = StringTrimming.EllipsisCharacter;

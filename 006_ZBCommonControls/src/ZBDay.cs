@@ -23,7 +23,8 @@ namespace ZBCommonControls
             _event = new Label();
             _event.BackColor = Color.Transparent;
             _event.Dock = DockStyle.Bottom;
-            _event.Height = 18;
+            // Two lines of the 6 pt font (a variant's "Var." and its id) need 20 px under Mono.
+            _event.Height = 20;
             _event.Font = new Font(FontFamily.GenericSansSerif, 6f);
             _event.TextAlign = ContentAlignment.BottomLeft;
             _event.Click += new EventHandler(Event_Click);

@@ -830,7 +830,10 @@ namespace Pabo.Calendar
         /// </summary>
         private void DrawText(System.Drawing.Graphics g)
         {
-            string wantedText = DecideVisibleText(g);
+            // The pieces are cut from the whole text, as the unselected text is drawn: the selection
+            // always covers the whole text, so it ran past the shortened one (whose search, started
+            // at Width * 100 / textWidth, also ran past the text).
+            string wantedText = Text;
             if (SelectionLength > 0 && this.Focused)
             {
                 float begin = GetTextSize(g, wantedText.Substring(0, SelectionStart), this.Font, this.Size).Width + 4;
