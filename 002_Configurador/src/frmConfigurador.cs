@@ -62,8 +62,8 @@ namespace Configurador
         private void LoadServerType()
         {
             cmbTipoServidor.Clear();
-            cmbTipoServidor.AddItem("SQL Server", ((int)ServerType.SQLServer).ToString());
-            cmbTipoServidor.AddItem("MySQL", ((int)ServerType.MySQL).ToString());
+            cmbTipoServidor.AddItem("SQL Server", ((int)ServerType.SqlServer).ToString());
+            cmbTipoServidor.AddItem("MySQL", ((int)ServerType.MySql).ToString());
             cmbTipoServidor.AddItem("Oracle", ((int)ServerType.Oracle).ToString());
             cmbTipoServidor.AddItem("Access", ((int)ServerType.Access).ToString());
         }
@@ -76,10 +76,10 @@ namespace Configurador
             switch (cmbTipoServidor.SelectedIndex)
             {
                 case 0:
-                    IDB.CurrentServer = ServerType.SQLServer;
+                    IDB.CurrentServer = ServerType.SqlServer;
                     break;
                 case 1:
-                    IDB.CurrentServer = ServerType.MySQL;
+                    IDB.CurrentServer = ServerType.MySql;
                     break;
                 case 2:
                     IDB.CurrentServer = ServerType.Oracle;

@@ -53,6 +53,9 @@ namespace ZBCommonControls
 
         public void ShowDropDown()
         {
+            // Mono moves a form its owner releases (ComboBox.HideDropDown) under a hidden window,
+            // where it is never drawn again: the list gets a new window each time it opens.
+            RecreateHandle();
             Show();
         }
 

@@ -117,7 +117,7 @@ namespace BD
                 Err.Code = ex.Errors[0].SQLState;
                 Err.Description = ex.Message;
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex)
             {
                 Err.Code = "-1";
                 Err.Description = ex.Message;
