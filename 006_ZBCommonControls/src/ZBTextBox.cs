@@ -11,7 +11,7 @@ namespace ZBCommonControls
 	/// Wraps an inner borderless text box inside a painted rounded frame; when an error is set the
 	/// inner box is hidden and the text is painted directly with a marker at the right edge.
 	/// </summary>
-	public class ZBTextBox : ZBCommonControls.ToolTipControl
+	public class ZBTextBox : StyledInputControl
 	{
 		private MyTextBox control;
 		private TypeAllowed _DataType = TypeAllowed.Alphanumeric;
@@ -23,14 +23,8 @@ namespace ZBCommonControls
 
 		private ToolTip error;
 
-		// Look of each state; the colours below are kept in them, so the colour properties and
-		// the styles set by the form designer are the same values.
-		private StyleInputProperty _styleNormal = new StyleInputProperty();
-		private StyleInputProperty _styleFocused = new StyleInputProperty();
-		private StyleInputProperty _styleError = new StyleInputProperty();
-		private StyleInputProperty _styleDisabled = new StyleInputProperty();
-		private Image _backgroundTexture;
-		private bool _invalidateStyles;
+		// The colours below are kept in the state styles of StyledInputControl, so the colour
+		// properties and the styles set by the form designer are the same values.
 
 		private Color _foreColor { get { return _styleNormal.TextColor; } set { _styleNormal.TextColor = value; } }
 		private Color _DisabledForeColor { get { return _styleDisabled.TextColor; } set { _styleDisabled.TextColor = value; } }
@@ -71,73 +65,9 @@ namespace ZBCommonControls
 			control.TextChanged +=new EventHandler(control_TextChanged);
 		}
 
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public StyleInputProperty StyleNormal
-		{
-			get { return _styleNormal; }
-			set { _styleNormal = value; Invalidate(); }
-		}
-
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public StyleInputProperty StyleFocused
-		{
-			get { return _styleFocused; }
-			set { _styleFocused = value; Invalidate(); }
-		}
-
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public StyleInputProperty StyleError
-		{
-			get { return _styleError; }
-			set { _styleError = value; Invalidate(); }
-		}
-
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public StyleInputProperty StyleDisabled
-		{
-			get { return _styleDisabled; }
-			set { _styleDisabled = value; Invalidate(); }
-		}
-
-		/// <summary>
-		/// Image tiled over the background; null paints the style's colour only.
-		/// </summary>
-		public Image BackgroundTexture
-		{
-			get { return _backgroundTexture; }
-			set { _backgroundTexture = value; Invalidate(); }
-		}
-
-		/// <summary>
-		/// Setting it to true repaints the control with its current styles, after their fields
-		/// were changed one by one.
-		/// </summary>
-		public bool InvalidateStyles
-		{
-			get { return _invalidateStyles; }
-			set
-			{
-				_invalidateStyles = value;
-				if (value)
-					Invalidate();
-			}
-		}
-
-		/// <summary>
-		/// Style of the state the control is in: disabled, in error, focused or normal.
-		/// </summary>
 		private StyleInputProperty CurrentStyle
 		{
-			get
-			{
-				if (!Enabled)
-					return _styleDisabled;
-				if (Error)
-					return _styleError;
-				if (Focused)
-					return _styleFocused;
-				return _styleNormal;
-			}
+			get { return GetCurrentStyle(Error); }
 		}
 
 		public int MaxLength
