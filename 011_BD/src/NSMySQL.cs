@@ -861,7 +861,7 @@ namespace BD
 
     public override bool DatabaseExists(string name)
     {
-      long Count = Scalar("SELECT COUNT(*) FROM sysdatabases WHERE (name = '" + EscapeMySqlLiteral(name) + "')"); return Count > 0;
+      long Count = Scalar("SELECT COUNT(*) FROM information_schema.SCHEMATA WHERE (SCHEMA_NAME = '" + EscapeMySqlLiteral(name) + "')"); return Count > 0;
     }
 
     public FieldExists TransactionFieldExits(string table, string field)

@@ -116,6 +116,7 @@ namespace BD.Tests
             TELVORIAProvider.AddTELVORIAConfig(settings);
             TELVORIA db = TELVORIAProvider.GetTELVORIA(settings.Id);
             Assert.True(db.TestConnection());
+            Assert.True(db.DatabaseExists(settings.Database) && !db.DatabaseExists(settings.Database + "_missing"));
             Assert.True(db.NonQuery("CREATE TABLE FICHAS01 (Codigo CHAR(5) PRIMARY KEY, Nombre CHAR(20))"));
             Assert.True(db.Save("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00001", "Ana" }));
             Assert.True(db.Save("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00002", "Luis" }));
