@@ -39,6 +39,7 @@ namespace BD
         public override bool NonQuery(string query)
         {
             bool blResultado = false;
+            query = query.Replace("[c]", m_companyId);
 
             SQLiteConnection conn = new SQLiteConnection(connectionString);
             try
@@ -105,6 +106,7 @@ namespace BD
         public override long Scalar(string query)
         {
             long toReturn = -1;
+            query = query.Replace("[c]", m_companyId);
             SQLiteConnection conn = new SQLiteConnection(connectionString);
             try
             {

@@ -120,7 +120,7 @@ namespace BD.Tests
             Assert.True(db.NonQuery("CREATE TABLE FICHAS01 (Codigo CHAR(5) PRIMARY KEY, Nombre CHAR(20))"));
             Assert.True(db.Save("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00001", "Ana" }));
             Assert.True(db.Save("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00002", "Luis" }));
-            Assert.True(db.Save("FICHAS01", new[] { "Nombre" }, new[] { "Eva" }, "Codigo = '00001'"));
+            Assert.True(db.Save("FICHAS[c]", new[] { "Nombre" }, new[] { "Eva" }, "Codigo = '00001'"));
             // Another database of the same kind must not take this one's connection over.
             Assert.False(TELVORIAProvider.GetTELVORIA(new DbSettings("other", settings.DbServerType, settings.ServerAddress, settings.User,
                 settings.Password, settings.Database + "_missing", settings.DbAuthentificationSystem, "02", false, false)).TestConnection());
@@ -138,7 +138,7 @@ namespace BD.Tests
             Assert.True(db.CommitTransaction());
             Assert.True(db.TransactionSave("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00004", "Juan" }));
             Assert.True(db.RollbackTransaction());
-            Assert.Equal(3L, db.Scalar("SELECT COUNT(*) FROM FICHAS01"));
+            Assert.Equal(3L, db.Scalar("SELECT COUNT(*) FROM FICHAS[c]"));
         }
 
         [Fact]
