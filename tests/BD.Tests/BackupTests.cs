@@ -89,9 +89,10 @@ namespace BD.Tests
         public void Backupfw2DumpsAndRestoresOneTable()
         {
             Db.UseMySql("bdtests_backupfw2");
-            Assert.True(IDB.NonQuery("CREATE TABLE TURNOS01 (Codigo CHAR(5) PRIMARY KEY, Nombre CHAR(20), Horas INT)"));
+            Assert.True(IDB.NonQuery("CREATE TABLE TURNOS01 (Codigo CHAR(5) PRIMARY KEY, Nombre CHAR(20), Horas INT, Foto BLOB)"));
             Assert.True(IDB.Save("TURNOS[c]", new[] { "Codigo", "Nombre", "Horas" }, new[] { "00001", "Mañana", "8" }));
             Assert.True(IDB.Save("TURNOS[c]", new[] { "Codigo", "Nombre", "Horas" }, new[] { "00002", "Tarde", "7" }));
+            Assert.True(IDB.PictureBoxToBD(new Bitmap(6, 4), "TURNOS[c]", "Foto", "WHERE Codigo = '00002'"));
             Backupfw2 backup = new Backupfw2("01");
             string path = Path.Combine(Path.GetTempPath(), "bdtests_turnos.txt");
             using (StreamWriter writer = new StreamWriter(path))
@@ -105,6 +106,8 @@ namespace BD.Tests
             reader.Close();
             Assert.Equal(2L, IDB.Scalar("SELECT COUNT(*) FROM TURNOS01"));
             Assert.Equal(15L, IDB.Scalar("SELECT SUM(Horas) FROM TURNOS01 WHERE Nombre IN ('Mañana', 'Tarde')"));
+            using (IDB photo = IDB.Create("SELECT Foto FROM TURNOS01 WHERE Codigo = '00002'"))
+                Assert.True(photo.Read() && photo.GetFoto("Foto").Width == 6);
         }
     }
 }

@@ -295,6 +295,14 @@ namespace Utils
                         }
                         if (!ignore)
                         {
+                            // The photo is put back after the row is saved, on the row's Codigo.
+                            if (column[0] == "Codigo")
+                                fileName = column[1];
+                            if (column[0] == columnPhotoName)
+                            {
+                                photo = Base64ToImage(column[1]);
+                                continue;
+                            }
 
                             columns.Add(column[0]);
                             parameters.Add(column[1].Replace("[line]", Environment.NewLine));
