@@ -297,8 +297,8 @@ namespace Utils
                 if (matched || checkExists == 0)
                 {
                     // CheckIncident fails only on a database error. An incident that does not
-                    // allow punching is replaced in incidentId by "0000".
-                    if (!CheckIncident(ref incidentId))
+                    // allow punching is replaced in incident.Code, which both rows store, by "0000".
+                    if (!CheckIncident(ref incident.Code))
                         return SaveResult.DBError;
  
                     string[] fields;

@@ -63,6 +63,8 @@ namespace Devices.Tests
         {
             // An overnight forced-access profile (22:00 to 06:00) on working days (day type 1).
             Insert("PERFILES_FORZAR_ACCESO1", "IdPerfil,IdTipoDia,Desde,Hasta,Publico", "00001,1,220000,060000,0");
+            Insert("INCIDENCIAS1", "Codigo,Descripcion,Tipo,PermiteFichaje", "0010,Medico,0,1");
+            Insert("INCIDENCIAS1", "Codigo,Descripcion,Tipo,PermiteFichaje", "0044,Baja,0,0");
             CheckManagement manager = new CheckManagement("1");
             Assert.True(manager.StartManager(Software.ZkTimePro, "1"), IDB.Err.Description);
 
@@ -71,8 +73,12 @@ namespace Devices.Tests
             Assert.Equal(SaveResult.Saved, manager.SaveCheck("00001", "20240314", "173000", "0", "1", false, 0));
             Assert.Equal(SaveResult.EmployeeNotExists, manager.SaveCheck("00009", "20240314", "090000", "0", "1", false, 0));
             Assert.Equal(SaveResult.Saved, manager.SaveCheck("00001", "20240315", "050000", "0", "1", false, 0));
+            // An incident that does not allow punching is stored as 0000; an allowed one as given.
+            Assert.Equal(SaveResult.Saved, manager.SaveCheck("00002", "20240314", "100000", "10", "1", false, 0));
+            Assert.Equal(SaveResult.Saved, manager.SaveCheck("00002", "20240314", "120000", "44", "1", false, 0));
 
-            Assert.Equal(new[] { "00001|20240314|080000|0000000111|02|01|0000|01|0", "00001|20240314|173000|0000000111|02|01|0000|01|0" },
+            Assert.Equal(new[] { "00001|20240314|080000|0000000111|02|01|0000|01|0", "00002|20240314|100000|0000000222|02|01|0010|01|0",
+                "00002|20240314|120000|0000000222|02|01|0000|01|0", "00001|20240314|173000|0000000111|02|01|0000|01|0" },
                 Rows("SELECT IdEmpleado, Fecha, Hora, TarjetaEmpleado, UbicacionEmpleado, CentroEmpleado, IdIncidencia, IdTerminal, Manual FROM FICHAJES1 ORDER BY Hora"));
             Assert.Equal(new[] { "00001|20240315|050000|0" }, Rows("SELECT IdEmpleado, Fecha, Hora, Denegado FROM FICHAJES_ACCESO1"));
 
@@ -80,7 +86,7 @@ namespace Devices.Tests
             Assert.True(IDB.NonQuery("INSERT INTO FICHAJES1 (IdEmpleado, Fecha, Hora) SELECT 'X', '20000101', LPAD(seq, 6, '0') FROM seq_1_to_499"), IDB.Err.Description);
             Assert.Equal(SaveResult.DBError, manager.SaveCheck("00002", "20240314", "090000", "0", "1", false, 0));
             Assert.StartsWith("La base de datos está limitada", IDB.Err.Description);
-            Assert.Equal(501, IDB.Scalar("SELECT COUNT(*) FROM FICHAJES1"));
+            Assert.Equal(503, IDB.Scalar("SELECT COUNT(*) FROM FICHAJES1"));
         }
 
         [Fact]
