@@ -7,7 +7,7 @@ namespace ZBCommonControls
     /// <summary>
     /// One 32x32 day cell of a Mes: the day number at the top right, the Event label at the
     /// bottom and the ids of what is set on that day. A click toggles the day in the Mes'
-    /// SelectedDays (painting it in ColorSelection, or back in ColorMark) and raises the Mes'
+    /// SelectedDays (painting it in the Mes' ColorSelection at the click, or back in ColorMark) and raises the Mes'
     /// DaySelected; mouse down and up are passed on to the Mes' MouseDown and MouseUp.
     /// </summary>
     public class ZBDay : Label
@@ -89,7 +89,7 @@ namespace ZBCommonControls
                 else
                 {
                     month.SelectedDays.Add(this);
-                    BackColor = _colorSelection;
+                    BackColor = month.ColorSelection;
                 }
                 month.OnDaySelected(this, e);
             }

@@ -202,12 +202,14 @@ namespace Controls.Tests
             Assert.Equal(Color.FromArgb(255, 192, 192), m.MonthDays[6].BackColor);
             int selected = 0;
             m.DaySelected += (s, e) => selected++;
+            m.ColorSelection = Color.Gold;
             var click = new Clicker();
             click.On(m.MonthDays[9]);
             click.On(m.MonthDays[10]);
             click.On(m.MonthDays[9]);
             Assert.Equal(3, selected);
             Assert.Equal(new[] { m.MonthDays[10] }, m.SelectedDays);
+            Assert.Equal(Color.Gold, m.MonthDays[10].BackColor);
             Assert.Equal(m.MonthDays[9].ColorMark, m.MonthDays[9].BackColor);
             Assert.Equal(3, m.GetModifiedDays().Count);
             m.FindForm().Dispose();
