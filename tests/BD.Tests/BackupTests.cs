@@ -56,6 +56,13 @@ namespace BD.Tests
                 Assert.True(reader.Read() && reader.GetString("Nombre") == "Luis");
                 Assert.False(reader.Read()); // a restore keeps only messages of types 13 and 14
             }
+
+            // A file of the old format, from a version with one decimal.
+            string old = Path.Combine(Path.GetTempPath(), "bdtests_old.txt");
+            File.WriteAllLines(old, new[] { "<backup file>", "<Database version=1.1>", "<Backup date=14/03/2024>", "Tabla:FICHAS",
+                "Codigo\u000200009\u0001Nombre\u0002Eva\u0001TipoMensaje\u000213\u0001" });
+            Assert.True(backup.RestoreOldBackup(old, "01"));
+            Assert.Equal(1L, IDB.Scalar("SELECT COUNT(*) FROM FICHAS01 WHERE Codigo = '00009' AND Nombre = 'Eva'"));
         }
 
         [Fact]

@@ -1383,7 +1383,7 @@ namespace BD.BackupClasses
             file.BaseStream.Position = 0;
             line = file.ReadLine();                         //<Gestión de presencia backup file>
             line = file.ReadLine();                         //<Database version=3.2>
-            versionToSplit = line.Substring(18, 4);
+            versionToSplit = line.Substring(line.IndexOf('=') + 1).TrimEnd('>');
             version =  StringToDouble(versionToSplit);
             line = file.ReadLine();                         //<Backup date=>
             date = line.Substring(13);
