@@ -677,7 +677,7 @@ namespace BD
 
         public override int FieldCount
         {
-            get { return m_dr.FieldCount;}
+            get { return m_dr != null ? m_dr.FieldCount : 0; }
         }
 
         public override void CloseTransaction()

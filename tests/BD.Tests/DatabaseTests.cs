@@ -87,6 +87,7 @@ namespace BD.Tests
             Assert.False(IDB.DatabaseExists("bdtests_missing"));
             Assert.Equal(FieldExists.FieldExits, IDB.FieldExits("Fichas01", "Horas"));
             Assert.Equal(FieldExists.FieldNotExists, IDB.FieldExits("Fichas01", "Minutos"));
+            Assert.Equal(FieldExists.DbError, IDB.FieldExits("Turnos01", "Horas"));
 
             using (IDB next = IDB.Next("Fichas[c]", "Codigo", "00001"))
                 Assert.True(next.Read() && next.GetString("Codigo") == "00002");
