@@ -345,10 +345,11 @@ namespace BD
 
             for (int i = 0; success && i < procedures.Count(); i++)
             {
-                // Procedures are only executed on MySQL. On any other server the loop runs but
-                // does nothing, and the method returns true.
-                if (IDB.CurrentServer == ServerType.MySql)
-                    success = transaction.TransactionalNonQuery(procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code));
+                // A procedure runs only where it has a script for this server. An empty script
+                // is skipped, so a server without scripts runs nothing and the method returns true.
+                string script = procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code);
+                if (script != string.Empty)
+                    success = transaction.TransactionalNonQuery(script);
             }
             return success;
         }
@@ -369,8 +370,9 @@ namespace BD
 
             for (int i = 0; success && i < procedures.Count(); i++)
             {
-                if (IDB.CurrentServer == ServerType.MySql)
-                    success = transaction.TransactionalNonQuery(procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code));
+                string script = procedures.ElementAt(i).GetStoredProcedureForDatabase(IDB.CurrentServer, code);
+                if (script != string.Empty)
+                    success = transaction.TransactionalNonQuery(script);
             }
             return success;
         }

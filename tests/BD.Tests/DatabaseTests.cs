@@ -150,7 +150,7 @@ namespace BD.Tests
             Manager manager = new Manager();
             Assert.True(manager.CreateSystemTables());
             IDB transaction = IDB.Create();
-            Assert.True(manager.CreateTables("01", transaction) && transaction.CommitTransaction());
+            Assert.True(manager.CreateTables("01", transaction) && manager.CreateStoredProcedures("01", transaction) && transaction.CommitTransaction());
             Assert.True(IDB.Save("EMPRESAS", new[] { "Codigo", "Descripcion", "UltimaVersion" }, new[] { "01", "Demo", manager.LastVersionString }));
             Assert.Equal(FieldExists.FieldNotExists, IDB.FieldExits("FICHAS01", "Horas"));
 

@@ -88,7 +88,8 @@ namespace BD.Tests
             _tables.Add(new Fichas(Version));
         }
 
-        protected override void AddStoredProcedures() { }
+        // A procedure of each version, with a script for SQL Server alone.
+        protected override void AddStoredProcedures() { m_storedProcedures.Add(new DB.Clases.DBStoredProcedure("TOTALES", Version, false)); }
     }
 
     // The same schema for the TELVORIA side.
