@@ -1027,7 +1027,7 @@ namespace ZBCommonControls
             // Text wider than the control is cut to the prefix that fits.
             if (width > (this.Width - 4))
             {
-                int visibleChars = this.SearchPointedChar((this.Text.Length * this.Width) / width, this.Width);
+                int visibleChars = this.SearchPointedChar((this.Width * 100) / width, this.Width);
                 return this.Text.Substring(0, visibleChars);
             }
             return this.Text;
