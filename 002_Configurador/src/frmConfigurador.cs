@@ -136,9 +136,9 @@ namespace Configurador
                 lblDireccion.Text = Messages.ServerPath;
                 txtDireccion.Width = txtUsuario.Width - cmdEscoger.Width;
                 cmdEscoger.Visible = true;
-                // If the saved type is Access, the path is reset to the default file under the
+                // If the saved type is not Access, the path is reset to the default file under the
                 // application path.
-                if (txtDireccion.Text == string.Empty || ConnectionSettings.ServerType == ServerType.Access)
+                if (txtDireccion.Text == string.Empty || ConnectionSettings.ServerType != ServerType.Access)
                 {
                     txtDireccion.Text = IniFiles.AppPath + "BD.mdb";
                 }
