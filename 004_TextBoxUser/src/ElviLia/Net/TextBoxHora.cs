@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
+using System.Linq;
 
 namespace TextBoxUser.ElviLia.Net {
     /// <summary>
@@ -26,6 +27,7 @@ namespace TextBoxUser.ElviLia.Net {
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e) {
+            base.OnKeyPress(e);
             // Enter moves focus with a Tab keystroke, unless the field may not be blank and is
             // empty, in which case it is flagged and focus stays.
             if (e.KeyChar == 13) {
@@ -43,13 +45,15 @@ namespace TextBoxUser.ElviLia.Net {
         }
 
         protected override void OnLeave(EventArgs e) {
+            base.OnLeave(e);
             PonFormato();
         }
         private void PonFormato() {
             if (Strings.Trim(Text) != "") {
                 // Any non-blank text that is not exactly four digits is rejected, and focus is
                 // pulled back here.
-                if (TextLength != 4) {
+                if (TextLength != 4 || !Text.All(c => c >= '0' && c <= '9')) {
+                    boolRevuelta = true;
                     Focus();
                     boolValido = false;
                     ErrorP.SetError(this, "Formato de Hora Incorrecto");
@@ -70,6 +74,7 @@ namespace TextBoxUser.ElviLia.Net {
         }
 
         protected override void OnEnter(EventArgs e) {
+            base.OnEnter(e);
 
             if (!boolRevuelta) {
                 // Drops the colon, so 09:30 becomes 0930; four-digit text is left unchanged.
@@ -105,6 +110,7 @@ namespace TextBoxUser.ElviLia.Net {
         protected override void OnValidated(EventArgs e) {
             // A blank check on validation runs only when blanks are not allowed and PermitirCambio
             // is false.
+            base.OnValidated(e);
             if ((!boolPermitirVacio && !boolPermitirCambio)) {
                 ImpedirVacio();
             }
@@ -116,8 +122,11 @@ namespace TextBoxUser.ElviLia.Net {
         }
 
         protected override void OnLostFocus(EventArgs e) {
-            ErrorP.SetError(this, "");
-            ErrorP.Dispose();
+            base.OnLostFocus(e);
+            if (boolValido) {
+                ErrorP.SetError(this, "");
+                ErrorP.Dispose();
+            }
         }
 
         public bool Permitir24H {
