@@ -57,6 +57,7 @@ namespace TextBoxUser.ElviLia.Net
 		
 		protected override void OnValidated(EventArgs e)
 		{
+			base.OnValidated(e);
 			
 			// The blank check runs only when both PermitirVacio and PermitirCambio are false;
 			// otherwise the field counts as valid whatever it holds.
@@ -73,8 +74,12 @@ namespace TextBoxUser.ElviLia.Net
 		
 		protected override void OnLostFocus(EventArgs e)
 		{
-			ErrorP.SetError(this, "");
-			ErrorP.Dispose();
+			base.OnLostFocus(e);
+			if (boolValido)
+			{
+				ErrorP.SetError(this, "");
+				ErrorP.Dispose();
+			}
 		}
 		
 		private void TextBoxUser_TextChanged(object sender, EventArgs e)
@@ -86,6 +91,7 @@ namespace TextBoxUser.ElviLia.Net
 		
 		protected override void OnKeyPress(KeyPressEventArgs e)
 		{
+			base.OnKeyPress(e);
 			ErrorP.SetError(this, "");
 			if (e.KeyChar == '\r')
 			{
