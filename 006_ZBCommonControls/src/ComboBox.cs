@@ -149,8 +149,8 @@ namespace ZBCommonControls
 		[Localizable(true)]
 		public new Color BackColor
 		{
-			// Always reports White; the assigned value is stored but this getter never returns it.
-			get { return Color.White; }
+			// Reports White until a colour has been assigned.
+			get { return _backColor == Color.Empty ? Color.White : _backColor; }
 			set
 			{
 				_backColor = value;
@@ -894,8 +894,7 @@ namespace ZBCommonControls
 			container.ShowDropDown();
 			_droppedDown = true;
 			// Moving the form closes the drop-down, since the list would otherwise stay at its old
-			// screen position. This handler is never removed, so it is added again each time the
-			// list opens.
+			// screen position. The handler is removed again when the list closes.
 			currentForm.Move += new EventHandler(ComboBox_Move);
 		}
 
@@ -909,6 +908,7 @@ namespace ZBCommonControls
 			container.HideDropDown();
 			Form currentForm = this.FindForm();
 			currentForm.RemoveOwnedForm(container);
+			currentForm.Move -= new EventHandler(ComboBox_Move);
 			activationListener.ReleaseHandle();
 			_droppedDown = false;
 			// Removing works because delegates compare equal by target and method, even though a
