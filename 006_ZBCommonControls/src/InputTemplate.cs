@@ -41,9 +41,8 @@ namespace ZBCommonControls
         }
 
         public bool IsMask(int start) {
-            // Index 0 and any index past the end count as a fixed separator, so position 0 is
-            // never editable even when its kind is not MaskChar.
-            return start <= 0 || start >= Type.Count || Type[start] == DataType.MaskChar;
+            // A negative index and any index past the end count as a fixed separator.
+            return start < 0 || start >= Type.Count || Type[start] == DataType.MaskChar;
         }
 
         public int SelectedGroup(int x) {
