@@ -453,11 +453,11 @@ public class Mes : UserControl {
                 Days[J].WorkdayId = string.Empty;
             }
         }
-        // The grid is refilled for the current Month and Year before they are reset to today;
-        // setting Month to a different value refills again, while setting Year alone does not.
-        FillDays();
+        // The grid is refilled after Month and Year are reset to today; setting Month to a
+        // different value also refills, while setting Year alone does not.
         Month = System.DateTime.Now.Month;
         Year = System.DateTime.Now.Year;
+        FillDays();
 
         SelectedDays.Clear();
     }
