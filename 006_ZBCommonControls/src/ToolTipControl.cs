@@ -36,5 +36,13 @@ namespace ZBCommonControls
                 }
             }
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && m_toolTip != null)
+            {
+                m_toolTip.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }
