@@ -609,7 +609,7 @@ namespace ZBCommonControls
                 {
                     this.NewYear += 1900;
                 }
-                this.Value = new DateTime(this.NewYear, this.Value.Month, this.Value.Day);
+                this.Value = new DateTime(this.NewYear, this.Value.Month, Math.Min(this.Value.Day, DateTime.DaysInMonth(this.NewYear, this.Value.Month)));
                 // -1 marks that no year is being typed; Text and OnKeyPress both test for it.
                 this.NewYear = -1;
             }
@@ -860,7 +860,7 @@ namespace ZBCommonControls
                             int chars = this.NewYear.ToString().Length;
                             if (chars == 4)
                             {
-                                DateTime newDate = new DateTime(this.NewYear, this.Value.Month, this.Value.Day);
+                                DateTime newDate = new DateTime(this.NewYear, this.Value.Month, Math.Min(this.Value.Day, DateTime.DaysInMonth(this.NewYear, this.Value.Month)));
                                 if (newDate > this.MaxDate || newDate < this.MinDate)
                                 {
                                     this.NewYear = -1;
@@ -1006,7 +1006,7 @@ namespace ZBCommonControls
                 g.FillRectangle(new SolidBrush(SystemColors.Highlight), selectionStart, 3, selectionEnd - selectionStart + 1, this.Font.Height);
                 g.DrawString(visibleText.Substring(0, this.SelectionStart), this.Font, new SolidBrush(this.TextColor), 2, 3);
                 g.DrawString(visibleText.Substring(this.SelectionStart, this.SelectionLength), this.Font, SystemBrushes.HighlightText, selectionStart - 2, 3);
-                g.DrawString(visibleText.Substring(this.SelectionStart + this.SelectionLength, this.Text.Length - (this.SelectionStart + this.SelectionLength)), this.Font, new SolidBrush(this.TextColor), selectionEnd - 2, 3);
+                g.DrawString(visibleText.Substring(this.SelectionStart + this.SelectionLength, visibleText.Length - (this.SelectionStart + this.SelectionLength)), this.Font, new SolidBrush(this.TextColor), selectionEnd - 2, 3);
             }
             else
                 g.DrawString(this.Text, this.Font, (this.Enabled ? new SolidBrush(this.TextColor) : SystemBrushes.GrayText), 2, 3);
@@ -1027,7 +1027,7 @@ namespace ZBCommonControls
             // Text wider than the control is cut to the prefix that fits.
             if (width > (this.Width - 4))
             {
-                int visibleChars = this.SearchPointedChar((this.Width * 100) / width, this.Width);
+                int visibleChars = this.SearchPointedChar((this.Text.Length * (this.Width - 4)) / width, this.Width);
                 return this.Text.Substring(0, visibleChars);
             }
             return this.Text;
