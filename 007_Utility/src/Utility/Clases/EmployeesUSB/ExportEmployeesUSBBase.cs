@@ -80,11 +80,12 @@ namespace Utility.Clases.EmployeesUSB
             // The file is opened in append mode, so running the export twice on the same folder
             // adds records after the old ones.
             exito = OpenBinaryFile(path + @"\user.dat", out m_exportStream);
+            if (!exito)
+                return false;
             for (int i = 0; exito && i < m_employees.Count; i++)
             {
                 exito = WriteEmployeeToFile(deviceId, m_employees[i]);
             }
-            // If the open failed the writer is null and this call throws.
             m_exportStream.Flush();
             m_exportStream.Close();
             return exito;
@@ -131,6 +132,8 @@ namespace Utility.Clases.EmployeesUSB
             bool ret;
             bool exito = true;
             ret = OpenBinaryFile(path + @"\template.dat", out m_exportStream);
+            if (!ret)
+                return false;
             TTemplate template;
             object template_b; //templates decodificados
 
@@ -201,6 +204,8 @@ namespace Utility.Clases.EmployeesUSB
             BD.IDB.Create();
             exito2 = true;
             exito = OpenBinaryFile(path + @"\template.fp10", out m_exportStream);
+            if (!exito)
+                return false;
             // Switches the engine to version 10 before decoding; ExportBiokey10File2 relies on
             // this having run first.
             m_biokey.FPEngineVersion = "10";
@@ -256,6 +261,8 @@ namespace Utility.Clases.EmployeesUSB
             BD.IDB.Create();
             exito2 = true;
             exito = OpenBinaryFile(path + @"\template.fp10.1", out m_exportStream);
+            if (!exito)
+                return false;
 
             //Itero por los fingerprints 
             foreach (EmployeeFingerprint fingerprint in employee.Fingerprints)
