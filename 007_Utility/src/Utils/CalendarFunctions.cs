@@ -259,15 +259,14 @@ namespace Utils
         /// <returns>Verdadero si la cadena es una fecha válida.</returns>
         public static bool IsValidDate(string value)
         {
-            if (Functions.IsNumeric(value))
+            if (Functions.IsNumeric(value) && value.Length >= 8)
             {
-                // Expects yyyyMMdd; a numeric string shorter than 8 characters makes Substring
-                // throw, and day 0 passes the check.
+                // Expects yyyyMMdd; a numeric string shorter than 8 characters is rejected.
                 int year = Conversor.StringToInt(value.Substring(0, 4));
                 int month = Conversor.StringToInt(value.Substring(4, 2));
 
                 // DaysInMonth throws for year 0.
-                if (month < 13 && month > 0 && Conversor.StringToInt(value.Substring(6, 2)) <= DateTime.DaysInMonth(year, month))
+                if (month < 13 && month > 0 && Conversor.StringToInt(value.Substring(6, 2)) > 0 && Conversor.StringToInt(value.Substring(6, 2)) <= DateTime.DaysInMonth(year, month))
                     return true;
 
             }
@@ -282,11 +281,11 @@ namespace Utils
         public static bool IsValidTime(string value)
         {
 
-            if (Functions.IsNumeric(value))
+            if (Functions.IsNumeric(value) && (value.Length == 4 || value.Length >= 6))
             {
                 int hour = Conversor.StringToInt(value.Substring(0, 2));
 
-                // Accepts HHmm or HHmmss; with 5 characters the Substring(4, 2) call throws.
+                // Accepts HHmm or HHmmss; other short lengths are rejected.
                 if (hour < 24 && Conversor.StringToInt(value.Substring(2, 2)) < 60)
                     if (value.Length == 4)
                     {
