@@ -532,13 +532,14 @@ namespace BD
             query = query.Replace("[c]", IDB.m_companyId);
 
             CloseReader();
+            OleDbConnection readerCnn = null;
             try
             {
                 if (!useTransaction)
                 {
-                    cnn = new OleDbConnection(ConnectionString);
-                    command = new OleDbCommand(query, cnn);
-                    cnn.Open();
+                    readerCnn = new OleDbConnection(ConnectionString);
+                    command = new OleDbCommand(query, readerCnn);
+                    readerCnn.Open();
 
                     m_dr = command.ExecuteReader(CommandBehavior.CloseConnection);
                 }
@@ -559,10 +560,10 @@ namespace BD
             }
             catch (OleDbException ex) //Error con SQL.
             {
-                if (cnn != null)
+                if (readerCnn != null)
                 {
-                    cnn.Close();
-                    cnn.Dispose();
+                    readerCnn.Close();
+                    readerCnn.Dispose();
                 }
                 Err.Code = ex.Errors[0].SQLState;
                 Err.Description = String.Format("Query: {2}{0}\r\nAccess Error: {2}{1}", query, ex.Message, '\r');
@@ -570,10 +571,10 @@ namespace BD
             }
             catch (InvalidOperationException ex) //Error con la conexion.
             {
-                if (cnn != null)
+                if (readerCnn != null)
                 {
-                    cnn.Close();
-                    cnn.Dispose();
+                    readerCnn.Close();
+                    readerCnn.Dispose();
                 }
                 Err.Code = "-1";
                 Err.Description = String.Format("Query: {2}{0}\r\nAccess Error: {2}{1}", query, ex.Message, '\r');
@@ -600,7 +601,8 @@ namespace BD
                 transactionCnn.Close();
                 transactionCnn.Dispose();
                 transactionCnn = null;
-                command.Dispose();
+                if (command != null)
+                    command.Dispose();
                 command = null;
             }
         }
@@ -612,6 +614,7 @@ namespace BD
                 if (IsTransactionOpen())
                 {
                     transaction.Rollback();
+                    CloseTransaction();
                 }
                 return true;
             }
@@ -741,11 +744,10 @@ namespace BD
                     transactionCnn = new OleDbConnection(ConnectionString);
                     transactionCnn.Open();
                     transaction = transactionCnn.BeginTransaction();
-                    command = new OleDbCommand(query, transactionCnn, transaction);
                 }
 
+                command = new OleDbCommand(query, transactionCnn, transaction);
                 command.CommandText = query;
-                command.ExecuteNonQuery();
                 Object scalarobj = command.ExecuteScalar();
                 if (scalarobj == DBNull.Value)
                     result = 0;
@@ -785,11 +787,11 @@ namespace BD
                 transactionCnn = new OleDbConnection(ConnectionString);
                 transactionCnn.Open();
                 transaction = transactionCnn.BeginTransaction();
-
-                command = new OleDbCommand();
-                command.Connection = transactionCnn;
-                command.Transaction = transaction;
             }
+
+            command = new OleDbCommand();
+            command.Connection = transactionCnn;
+            command.Transaction = transaction;
 
             string sql = "UPDATE " + table + " SET " + field + "=? " + condition;
 
