@@ -342,7 +342,7 @@ namespace BD
         {
             IDB transaction = IDB.Create();
             bool result = true;
-            for (int i = 0; i < _systemTables.Count; ++i)
+            for (int i = 0; result && i < _systemTables.Count; ++i)
             {
                 if (!transaction.TransactionTableExists(_systemTables[i].TableName)) 
                 { 
