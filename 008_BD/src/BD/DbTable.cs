@@ -703,9 +703,8 @@ namespace BD
 
         private bool DropConstraint(string companyId, double currentVersion, IDB transaction)
         {
-            // This name has no 30-character cut, unlike the one CreateConstraint gives, so a table
-            // name longer than that yields a different name.
-            string primaryKeyName = "PK_" + m_tableName + companyId;
+            // The same 24-character cut as at creation, so the name matches the created one.
+            string primaryKeyName = "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
 
             // MySql Hack
             string dropPKQuery;
@@ -764,10 +763,10 @@ namespace BD
         private bool CreateConstraint(string companyId, IDB transaction)
         {
             bool retVal = true;
-            // Names are right-aligned to 30 characters and then cut, so a name longer than 30
-            // keeps only its first 30 characters and a shorter one comes back unchanged after the
-            // Trim.
-            string primaryKeyName = "PK_" + m_tableName.PadLeft(30).Substring(0, 30).Trim() + companyId;
+            // Names are right-aligned to 24 characters and then cut, as when the table is created, so
+            // a name longer than 24 keeps only its first 24 characters and a shorter one comes back
+            // unchanged after the Trim.
+            string primaryKeyName = "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
             string[] primaryKeyColumns = m_columns.Where(column => column.IsPrimaryKey && !column.IsObsolete).Select(column => column.Name).ToArray();
 
             if (primaryKeyColumns.Length > 0)
@@ -1018,7 +1017,7 @@ namespace BD
                     if (result)
                     {
                         // The drop of Aux is only built here; it is executed by the shared step
-                        // after the switch, together with the before and after methods.
+                        // after the switch, together with the after method.
                         sql = string.Format("ALTER TABLE {0} DROP (Aux)", tableName);
                     }
                     break;
@@ -1041,17 +1040,13 @@ namespace BD
             // succeeded, because its result is overwritten.
             if (result)
             {
-                // If the column has a method that must be executed before the update execute it
-                if (column.BeforeUpdateMethod != null)
-                    result = column.BeforeUpdateMethod(companyId, transaction);
-
                 if (transaction == null)
                     result = IDB.NonQuery(sql);
                 else
                     result = transaction.TransactionalNonQuery(sql);
 
                 // 1.2.b.3 Execute the after method
-                if (column.AfterUpdateMethod != null)
+                if (result && column.AfterUpdateMethod != null)
                     result = column.AfterUpdateMethod(companyId, transaction);
             }
 
@@ -1144,9 +1139,8 @@ namespace BD
             // Create the Indexes
             for (int i = 0; retVal && i < indices.Count; i++)
             {
-                // The index columns are taken from all non-obsolete columns of the table, not only
-                // from the active set passed in.
-                string[] columnNames = this.m_columns.Where(column => column.IsIndex && !column.IsObsolete && column.Indexes.Contains(indices[i])).Select(column => column.Name).ToArray();
+                // The index columns are taken from the active set passed in.
+                string[] columnNames = activeColumns.Where(column => column.IsIndex && column.Indexes.Contains(indices[i])).Select(column => column.Name).ToArray();
 
                 retVal = CreateIndex(companyId, indices[i], columnNames, transaction);
             }
