@@ -254,10 +254,9 @@ namespace BD
             bool result = true;
             for (int i = 0; i < _systemTables.Count; i++)
             {
-                // result is overwritten on each table, so a failure is lost if a later create
-                // succeeds; only the last attempted create decides commit or rollback.
+                // Any failed create makes result false, so the whole transaction is rolled back.
                 if (!idbInstance.TransactionTableExists(_systemTables[i].TableName))
-                    result = _systemTables[i].CreateTable(string.Empty, idbInstance);
+                    result = _systemTables[i].CreateTable(string.Empty, idbInstance) && result;
             }
             if (result)
                 result = idbInstance.CommitTransaction();
