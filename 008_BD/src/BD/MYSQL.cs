@@ -286,7 +286,7 @@ namespace BD
         {
             for (int i = 0; i < values.Length; i++)
             {
-                values[i] = values[i].Replace("'", "''").Replace("\\", "\\\\");
+                values[i] = values[i] == null ? string.Empty : values[i].Replace("'", "''").Replace("\\", "\\\\");
             }
             string query = string.Format("INSERT INTO {0} (`{1}`) VALUES ('{2}')", table, string.Join("`,`", columns), string.Join("', '", values));
             return NonQuery(query);
@@ -296,7 +296,7 @@ namespace BD
             string query;
             string[] fields = new string[columns.Length];
             for (int i = 0; i < columns.Length; i++)
-                fields[i] = string.Format("`{0}` = '{1}'", columns[i], values[i].Replace("'", "''").Replace("\\", "\\\\"));
+                fields[i] = string.Format("`{0}` = '{1}'", columns[i], (values[i] ?? string.Empty).Replace("'", "''").Replace("\\", "\\\\"));
 
             if (key == string.Empty)
                 query = string.Format("UPDATE {0} SET {1}", table, string.Join(", ", fields));
@@ -829,7 +829,7 @@ namespace BD
             {
                 if (transaction == null)
                 {
-                    transaction = transactionCnn.BeginTransaction(IsolationLevel.Snapshot);
+                    transaction = transactionCnn.BeginTransaction();
                 }
                 return true;
             }
