@@ -429,7 +429,7 @@ namespace BD {
                                         "VALUES ('{2}',@image)",
                                         table,
                                         String.Join("],[", fields),
-                                        String.Join("','", data));
+                                        String.Join("','", Array.ConvertAll<string, string>(data, EscapeLiteral)));
 
                                 sqlCommand = new SqlCommand(query, sqlConnection);
 
@@ -935,7 +935,7 @@ namespace BD {
                                 transaction = transactionCnn.BeginTransaction(IsolationLevel.Snapshot, "SqlTransaction");
                         }
 
-                        string query = "UPDATE " + table + " SET " + field + "=@image " + condition;
+                        string query = "UPDATE " + table.Replace("[c]", m_companyId) + " SET " + field + "=@image " + condition;
                         SqlCommand sqlCommand = new SqlCommand(query, transactionCnn, transaction);
 
                         MemoryStream stream = new MemoryStream();
