@@ -326,16 +326,16 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA Previous(string table, string idField, string idValue)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC", table, idField, EscapeLiteral(idValue));
+            string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' ORDER BY {1} DESC LIMIT 1", table, idField, EscapeLiteral(idValue));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the last record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} DESC", table, idField);
+                query = string.Format("SELECT * FROM {0} ORDER BY {1} DESC LIMIT 1", table, idField);
                 data.Query(query);
             }
 
@@ -353,16 +353,16 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA Previous(string table, string idField, string idValue, string constantKey, string constantValue)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC", table, idField, EscapeLiteral(idValue), constantKey, EscapeLiteral(constantValue));
+            string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND {3} = '{4}' ORDER BY {1} DESC LIMIT 1", table, idField, EscapeLiteral(idValue), constantKey, EscapeLiteral(constantValue));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the last record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC", table, constantKey, EscapeLiteral(constantValue), idField);
+                query = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} DESC LIMIT 1", table, constantKey, EscapeLiteral(constantValue), idField);
                 data.Query(query);
             }
 
@@ -379,17 +379,17 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA PreviousReport(string table, string idField, string idValue, string idType)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC",
+            string query = string.Format("SELECT * FROM {0} WHERE {1} < '{2}' AND Tipo = '{3}' ORDER BY {1} DESC LIMIT 1",
                 table, idField, EscapeLiteral(idValue), EscapeLiteral(idType));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the last record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC", table, EscapeLiteral(idType), idField);
+                query = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} DESC LIMIT 1", table, EscapeLiteral(idType), idField);
                 data.Query(query);
             }
 
@@ -416,16 +416,16 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA Next(string table, string idField, string idValue)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC", table, idField, EscapeLiteral(idValue));
+            string query = string.Format("SELECT * FROM {0} WHERE {1} >'{2}' ORDER BY {1} ASC LIMIT 1", table, idField, EscapeLiteral(idValue));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the first record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} ORDER BY {1} ASC", table, idField);
+                query = string.Format("SELECT * FROM {0} ORDER BY {1} ASC LIMIT 1", table, idField);
                 data.Query(query);
             }
 
@@ -443,16 +443,16 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA Next(string table, string idField, string idValue, string constantKey, string constantValue)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC", table, idField, EscapeLiteral(idValue), constantKey, EscapeLiteral(constantValue));
+            string query = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND {3} = '{4}' ORDER BY {1} ASC LIMIT 1", table, idField, EscapeLiteral(idValue), constantKey, EscapeLiteral(constantValue));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the first record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC", table, constantKey, EscapeLiteral(constantValue), idField);
+                query = string.Format("SELECT * FROM {0} WHERE {1} = '{2}' ORDER BY {3} ASC LIMIT 1", table, constantKey, EscapeLiteral(constantValue), idField);
                 data.Query(query);
             }
 
@@ -469,17 +469,17 @@ namespace BD
         /// <returns>TELVORIA Object with the query</returns>
         public override TELVORIA NextReport(string table, string idField, string idValue, string idType)
         {
-            string query = string.Format("SELECT TOP 1 * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC",
+            string query = string.Format("SELECT * FROM {0} WHERE {1} > '{2}' AND Tipo = '{3}' ORDER BY {1} ASC LIMIT 1",
                 table, idField, EscapeLiteral(idValue), EscapeLiteral(idType));
 
-            NSSQLServer data = new NSSQLServer(m_dbSettings);
+            NSSQLite data = new NSSQLite(m_dbSettings);
             data.Query(query);
 
             //Reset to the last record on failure
             if (!data.HasRows && !data.HasErrors)
             {
                 data.CloseReader();
-                query = string.Format("SELECT TOP 1 * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC", table, EscapeLiteral(idType), idField);
+                query = string.Format("SELECT * FROM {0} WHERE Tipo = '{1}' ORDER BY {2} ASC LIMIT 1", table, EscapeLiteral(idType), idField);
                 data.Query(query);
             }
 
