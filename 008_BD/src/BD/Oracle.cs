@@ -50,7 +50,7 @@ namespace BD {
             var address = ConnectionSettings.ServerAddress;
             switch (ConnectionSettings.AuthentificationSystem) {
                 case AuthentificationSystem.DatabaseLogin:
-                case AuthentificationSystem.NoTNS:
+                case AuthentificationSystem.TNS:
                     connectionString = string.Format(
                         "Data Source={0};User ID={1};Password={2};Min Pool Size=10;Connection Lifetime=120", address, user,
                         password);
@@ -73,7 +73,7 @@ namespace BD {
 
         public static void ObtainConnectionString(string user, string password, string database, int authentification,
             string address) {
-            switch (ConnectionSettings.AuthentificationSystem) {
+            switch ((AuthentificationSystem)authentification) {
                 case AuthentificationSystem.DatabaseLogin:
                 case AuthentificationSystem.TNS:
                     connectionString = string.Format(
@@ -104,6 +104,10 @@ namespace BD {
                     returnValue = string.Format(
                         "SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120",
                         splitAdress[0], splitAdress[1], database, user, password);
+                } else {
+                    returnValue = string.Format(
+                        "SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120",
+                        splitAdress[0], "1521", database, user, password);
                 }
             } else {
                 returnValue = string.Format(
@@ -169,6 +173,7 @@ namespace BD {
         public static long Scalar(String Query) {
             long returnValue = -1;
             try {
+                ParseQuery(ref Query);
                 if (!IsOpen()) {
                     cnn = new OracleConnection(connectionString);
                     cnn.Open();
@@ -476,9 +481,9 @@ namespace BD {
             var cmd = new OracleCommand(Query, cnn);
             var ms = new MemoryStream();
             image.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-            var arrImage = new byte[ms.Length - 1];
+            var arrImage = new byte[ms.Length];
             ms.Position = 0;
-            ms.Read(arrImage, 0, (int)ms.Length - 1);
+            ms.Read(arrImage, 0, (int)ms.Length);
             cmd.Parameters.Add(":Foto", OracleType.Blob, (int)ms.Length);
             cmd.Parameters[":Foto"].Value = arrImage;
 
@@ -698,6 +703,11 @@ namespace BD {
                 transaction.Dispose();
                 transaction = null;
             }
+            if (transactionCnn != null) {
+                transactionCnn.Close();
+                transactionCnn.Dispose();
+                transactionCnn = null;
+            }
         }
 
         /// <summary>
@@ -709,7 +719,7 @@ namespace BD {
                 if (IsTransactionOpen()) {
                     transaction.Rollback();
                 }
-                CloseConnection();
+                CloseTransaction();
                 return true;
             } catch (InvalidOperationException e) {
                 Err.Description = e.Message;
@@ -894,9 +904,9 @@ namespace BD {
             var cmd = new OracleCommand(Query, transactionCnn, transaction);
             var ms = new MemoryStream();
             image.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-            var arrImage = new byte[ms.Length - 1];
+            var arrImage = new byte[ms.Length];
             ms.Position = 0;
-            ms.Read(arrImage, 0, (int)ms.Length - 1);
+            ms.Read(arrImage, 0, (int)ms.Length);
             cmd.Parameters.Add(":Foto", OracleType.Blob, (int)ms.Length);
             cmd.Parameters[":Foto"].Value = arrImage;
             try {
