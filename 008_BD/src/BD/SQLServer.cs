@@ -415,7 +415,7 @@ namespace BD{
             {
                 cnn.Open();
                 string query = string.Format("INSERT INTO {0} ([{1}]) VALUES ('{2}',@image)", table,
-                                        string.Join("],[", fields), string.Join("','", data));
+                                        string.Join("],[", fields), string.Join("','", Array.ConvertAll<string, string>(data, EscapeLiteral)));
                 SqlCommand cmd = new SqlCommand(query, cnn);
                 cmd.Parameters.Add("@image", SqlDbType.Binary, photo.Length);
                 cmd.Parameters["@image"].Value = photo;
