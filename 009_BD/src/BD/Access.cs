@@ -53,28 +53,24 @@ namespace BD
         {
             try
             {
-                if (!IsOpen())
+                using (OleDbConnection conn = new OleDbConnection(ConnectionString))
                 {
-                    cnn = new OleDbConnection(ConnectionString);
-                    cnn.Open();
-                }
+                    conn.Open();
 
-                OleDbCommand cmd = new OleDbCommand(Query, cnn);
-                cmd.ExecuteNonQuery();
-                cmd.Dispose();
-                CloseConnection();
+                    OleDbCommand cmd = new OleDbCommand(Query, conn);
+                    cmd.ExecuteNonQuery();
+                    cmd.Dispose();
+                }
 
                 return true;
             }
             catch (OleDbException oleDbE)
             {
-                CloseConnection();
                 Err.Code = oleDbE.Errors[0].SQLState;
                 Err.Description = string.Format("Query: {2}{0}\r\nAccess Error: {2}{1}", Query, oleDbE.Message, '\r');
             }
             catch (InvalidOperationException e)
             {
-                CloseConnection();
                 Err.Code = "-1";
                 Err.Description = e.Message;
             }
@@ -504,16 +500,22 @@ namespace BD
             }
             catch (OleDbException oleDbE)
             {
-                cnn.Close();
-                cnn.Dispose();
+                if (!useTransaction)
+                {
+                    cnn.Close();
+                    cnn.Dispose();
+                }
                 Err.Code = oleDbE.Errors[0].SQLState;
                 Err.Description = string.Format("Query: {2}{0}\r\nAccess Error: {2}{1}", query, oleDbE.Message, '\r');
                 HasErrors = true;
             }
             catch (InvalidOperationException e)
             {
-                cnn.Close();
-                cnn.Dispose();
+                if (!useTransaction)
+                {
+                    cnn.Close();
+                    cnn.Dispose();
+                }
                 Err.Code = "-1";
                 Err.Description = string.Format("Query: {2}{0}\r\nAccess Error: {2}{1}", query, e.Message, '\r');
                 HasErrors = true;
@@ -544,7 +546,8 @@ namespace BD
                 transactionCnn.Close();
                 transactionCnn.Dispose();
                 transactionCnn = null;
-                command.Dispose();
+                if (command != null)
+                    command.Dispose();
                 command = null;
             }
         }
@@ -558,7 +561,10 @@ namespace BD
             try
             {
                 if (IsTransactionOpen())
+                {
                     transaction.Rollback();
+                    CloseTransaction();
+                }
                 return true;
             }
             catch (InvalidOperationException oie)
@@ -679,10 +685,9 @@ namespace BD
                     transactionCnn = new OleDbConnection(ConnectionString);
                     transactionCnn.Open();
                     transaction = transactionCnn.BeginTransaction();
-                    command = new OleDbCommand(query, transactionCnn, transaction);
                 }
+                command = new OleDbCommand(query, transactionCnn, transaction);
                 command.CommandText = query;
-                command.ExecuteNonQuery();
                 object scalar = command.ExecuteScalar();
                 if (scalar == DBNull.Value)
                     scalarResult = 0;
@@ -722,10 +727,10 @@ namespace BD
                 transactionCnn = new OleDbConnection(ConnectionString);
                 transactionCnn.Open();
                 transaction = transactionCnn.BeginTransaction();
-                command = new OleDbCommand();
-                command.Connection = transactionCnn;
-                command.Transaction = transaction;
             }
+            command = new OleDbCommand();
+            command.Connection = transactionCnn;
+            command.Transaction = transaction;
 
             string cmdText = "UPDATE " + table + " SET " + field + "=? " + condition;
             MemoryStream ms = new MemoryStream();
