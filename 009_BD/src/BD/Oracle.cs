@@ -53,7 +53,7 @@ namespace BD
             switch (ConnectionSettings.AuthentificationSystem)
             {
                 case AuthentificationSystem.DatabaseLogin:
-                case AuthentificationSystem.NoTNS:
+                case AuthentificationSystem.TNS:
                     connectionString = string.Format(
                         "Data Source={0};" +
                         "User ID={1};" +
@@ -90,7 +90,7 @@ namespace BD
         /// </summary>
         public static void ObtainConnectionString(string user, string password, string database, int authentification, string address)
         {
-            switch (ConnectionSettings.AuthentificationSystem)
+            switch ((AuthentificationSystem)authentification)
             {
                 case AuthentificationSystem.DatabaseLogin:
                 case AuthentificationSystem.TNS:
@@ -144,6 +144,12 @@ namespace BD
                     connectionString = string.Format("SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};" +
                         "Min Pool Size=10;" +
                         "Connection Lifetime=120", vals[0], vals[1], database, user, password);
+                }
+                else
+                {
+                    connectionString = string.Format("SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};" +
+                        "Min Pool Size=10;" +
+                        "Connection Lifetime=120", vals[0], "1521", database, user, password);
                 }
             }
             else
@@ -715,7 +721,15 @@ namespace BD
                     OracleConnection cnn = new OracleConnection(connectionString);
                     OracleCommand cmd = new OracleCommand(query.Replace("=''", " is null").Replace("= ''", " is null"), cnn); //comas son asi ''
                     cnn.Open();
-                    m_dr = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                    try
+                    {
+                        m_dr = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                    }
+                    catch
+                    {
+                        cnn.Dispose();
+                        throw;
+                    }
                     cmd.Dispose();
                 }
                 else
@@ -771,6 +785,12 @@ namespace BD
                 this.transaction.Dispose();
                 this.transaction = null;
             }
+            if (this.transactionCnn != null)
+            {
+                this.transactionCnn.Close();
+                this.transactionCnn.Dispose();
+                this.transactionCnn = null;
+            }
         }
 
         public override bool RollbackTransaction()
@@ -781,7 +801,7 @@ namespace BD
                 {
                     transaction.Rollback();
                 }
-                CloseConnection();
+                CloseTransaction();
                 return true;
             }
             catch (InvalidOperationException ex)
