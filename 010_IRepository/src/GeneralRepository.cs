@@ -251,6 +251,7 @@ namespace IRepository
 
         private void UpdateEntitiesInList(HashSet<T> list)
         {
+            m_existingEntitiesList.ExceptWith(m_updateList);
             m_existingEntitiesList.UnionWith(m_updateList);
         }
 
@@ -285,7 +286,8 @@ namespace IRepository
         {
             m_lockDeleteList.AcquireWriterLock(m_lockTimeOut);
 
-            m_deleteList.Add(entity);
+            if (!m_addList.Remove(entity))
+                m_deleteList.Add(entity);
             m_existingEntitiesList.Remove(entity);
 
             m_lockDeleteList.ReleaseWriterLock();
@@ -297,6 +299,7 @@ namespace IRepository
 
             var deadlist = new List<T>(m_existingEntitiesList.Where(predicate));
 
+            m_addList.ExceptWith(deadlist);
             m_deleteList.UnionWith(deadlist);
 
             foreach (var entity in deadlist)
@@ -327,6 +330,10 @@ namespace IRepository
                     {
                         transaction.RollbackTransaction();
                         throw;
+                    }
+                    finally
+                    {
+                        transaction.Dispose();
                     }
                 }
                 else
