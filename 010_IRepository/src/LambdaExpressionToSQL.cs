@@ -20,6 +20,8 @@ namespace IRepository
 
             var left = GetLeftNode(expression);
             var right = GetRightNode(expression);
+            if (right is UnaryExpression && right.NodeType == ExpressionType.Convert)
+                right = ((UnaryExpression)right).Operand;
 
             string equalty = GetEqualty(expression);
 
@@ -69,7 +71,7 @@ namespace IRepository
                 var outputLeft = GetValueAsString(left);
                 var outputRight = GetValueAsString(right);
 
-                output = $"{outputLeft} {equalty} {outputRight}";
+                output = $"({outputLeft} {equalty} {outputRight})";
             }
 
             return output;
@@ -167,6 +169,12 @@ namespace IRepository
 
                 case ExpressionType.LessThanOrEqual:
                     return "<=";
+
+                case ExpressionType.GreaterThan:
+                    return ">";
+
+                case ExpressionType.LessThan:
+                    return "<";
 
                 default:
                     return string.Empty;
