@@ -760,9 +760,9 @@ namespace BD
         /// <returns>El exito de la operación</returns>
         private bool DropConstraint(string companyId, double currentVersion, IDB transaction)
         {
-            // The name is built as "PK_" + table + company id with no length cut. MySQL ignores it
+            // The name has the same 24-character cut as when the table is created. MySQL ignores it
             // because it drops the primary key without a name.
-            string constraint = "PK_" + m_tableName + companyId;
+            string constraint = "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
             string query;
             if (IDB.CurrentServer != ServerType.MySql)
                 query = String.Format("ALTER TABLE {0}{1} DROP CONSTRAINT {2}", m_tableName, companyId, constraint);
@@ -818,7 +818,7 @@ namespace BD
         {
             bool success = true;
             string constraint =
-                "PK_" + m_tableName.PadLeft(30).Substring(0, 30).Trim() + companyId;
+                "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
             string[] pkColumns =
                 (from column in m_columns
                  where column.IsPrimaryKey && !column.IsObsolete
@@ -1246,11 +1246,10 @@ namespace BD
                         indices.Add(indexesToCreate[i][j]);
             for (int i = 0; success && i < indices.Count; i++)
             {
-                // The index columns come from all non-obsolete columns that name this index, not
-                // only from the given active columns.
+                // The index columns come from the given active columns that name this index.
                 string[] columns =
-                    (from column in m_columns
-                     where column.IsIndex && !column.IsObsolete && column.Indexes.Contains(indices[i])
+                    (from column in activeColumns
+                     where column.IsIndex && column.Indexes.Contains(indices[i])
                      select column.Name).ToArray();
                 success = CreateIndex(companyId, indices[i], columns, transaction);
             }
@@ -1315,7 +1314,7 @@ namespace BD
             bool success = true;
             // The table is dropped only if it exists. Its Oracle sequences are dropped afterwards,
             // one per autonumeric column, including obsolete ones.
-            if (transaction.TransactionTableExists(m_tableName + companyId))
+            if (transaction == null ? IDB.TableExists(m_tableName + companyId) : transaction.TransactionTableExists(m_tableName + companyId))
             {
                 if (transaction == null)
                     success = IDB.NonQuery("DROP TABLE " + m_tableName + companyId);
