@@ -328,15 +328,13 @@ namespace BD
             TELVORIA telvoRia = TELVORIAProvider.GetTELVORIA(m_dbId, IsolationLevel.Snapshot);
             bool rs = true;
 
-            for (int i = 0; i < _systemTables.Count; i++)
+            for (int i = 0; rs && i < _systemTables.Count; i++)
             {
                 // Tables that already exist are skipped, so a second call only creates the missing
                 // ones.
                 if (!telvoRia.TransactionTableExists(_systemTables[i].TableName))
                 {
-                    // The loop does not stop on failure, and a later success overwrites rs. Only
-                    // the last table that was actually created decides between commit and
-                    // rollback.
+                    // The loop stops at the first failure, and that failure decides the rollback.
                     rs = _systemTables[i].CreateTable(string.Empty, telvoRia);
                 }
             }
