@@ -17,7 +17,7 @@ namespace BD
     public class NSAccess : TELVORIA
     {
         #region Private Fields
-        private static OleDbConnection cnn = null;
+        private OleDbConnection cnn = null;
         private static string ConnectionString = string.Empty;
         private OleDbConnection transactionCnn = null;
         private OleDbTransaction transaction = null;
@@ -602,8 +602,8 @@ namespace BD
 
             catch (OleDbException e)
             {
-                cnn.Close();
-                cnn.Dispose();
+                cnn?.Close();
+                cnn?.Dispose();
 
                 Err.Code = e.Errors[0].SQLState;
                 Err.Description = "Query: \r" + query + "\r\nAccess Error: \r" + e.Message;
@@ -613,8 +613,8 @@ namespace BD
 
             catch (InvalidOperationException e)
             {
-                cnn.Close();
-                cnn.Dispose();
+                cnn?.Close();
+                cnn?.Dispose();
 
                 Err.Code = "-1";
                 Err.Description = "Query: \r" + query + "\r\nAccess Error: \r" + e.Message;
@@ -643,7 +643,7 @@ namespace BD
                 transactionCnn.Close();
                 transactionCnn.Dispose();
                 transactionCnn = null;
-                command.Dispose();
+                command?.Dispose();
                 command = null;
             }
         }
@@ -653,7 +653,10 @@ namespace BD
             try
             {
                 if (IsTransactionOpen())
+                {
                     transaction.Rollback();
+                    CloseTransaction();
+                }
 
                 return true;
             }
@@ -805,12 +808,11 @@ namespace BD
                     transactionCnn = new OleDbConnection(ConnectionString);
                     transactionCnn.Open();
                     transaction = transactionCnn.BeginTransaction();
-
-                    command = new OleDbCommand(query, transactionCnn, transaction);
                 }
 
+                command = new OleDbCommand(query, transactionCnn, transaction);
+
                 command.CommandText = query;
-                command.ExecuteNonQuery();
 
                 object return_value = command.ExecuteScalar();
 
@@ -855,10 +857,10 @@ namespace BD
                 transactionCnn = new OleDbConnection(ConnectionString);
                 transactionCnn.Open();
                 transaction = transactionCnn.BeginTransaction();
-                command = new OleDbCommand();
-                command.Connection = transactionCnn;
-                command.Transaction = transaction;
             }
+            command = new OleDbCommand();
+            command.Connection = transactionCnn;
+            command.Transaction = transaction;
 
             string Query = @"UPDATE " + table + " SET " + field + "=? " + condition;
             MemoryStream ms = new MemoryStream();
