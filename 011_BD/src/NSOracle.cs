@@ -124,6 +124,14 @@ namespace BD
                             "(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120",
                             serverAddressArray[0], serverAddressArray[1], database, user, password);
                 }
+                else
+                {
+                    cnnString =
+                        String.Format(
+                            "SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))" +
+                            "(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120",
+                            serverAddressArray[0], "1521", database, user, password);
+                }
             }
             return cnnString;
         }
@@ -201,6 +209,7 @@ namespace BD
             long result = -1;
             try
             {
+                ParseQuery(ref Query);
                 if (!IsOpen())
                 {
                     cnn = new System.Data.OracleClient.OracleConnection(connectionString);
@@ -413,7 +422,7 @@ namespace BD
                 cnn = new System.Data.OracleClient.OracleConnection(connectionString);
                 cnn.Open();
             }
-            System.Data.OracleClient.OracleCommand query = new System.Data.OracleClient.OracleCommand(string.Format("INSERT INTO {0} ({1}) VALUES ('{2}',:1)", table, string.Join(",", fields), string.Join("','", data)), cnn);
+            System.Data.OracleClient.OracleCommand query = new System.Data.OracleClient.OracleCommand(string.Format("INSERT INTO {0} ({1}) VALUES ('{2}',:1)", table, string.Join(",", fields), string.Join("','", Array.ConvertAll(data, EscapeLiteral))), cnn);
             System.Data.OracleClient.OracleParameter foto = query.Parameters.Add("1", System.Data.OracleClient.OracleType.Blob);
             foto.Direction = ParameterDirection.Input;
             foto.Value = photo;
@@ -740,7 +749,9 @@ namespace BD
                 if (IsTransactionOpen())
                 {
                     transaction.Rollback();
+                    transactionCnn.Close();
                 }
+                CloseTransaction();
                 CloseConnection();
                 return true;
             }
@@ -764,6 +775,10 @@ namespace BD
                 {
                     transaction.Commit();
                     CloseTransaction();
+                    if (transactionCnn != null)
+                    {
+                        transactionCnn.Close();
+                    }
                 }
                 return true;
             }
