@@ -938,7 +938,7 @@ namespace BD
 			}
 
 			bool result;
-			string query = "UPDATE " + table + " SET " + field + "=@image " + condition;
+			string query = "UPDATE " + table.Replace("[c]", m_companyId) + " SET " + field + "=@image " + condition;
 			SqlCommand cmd = new SqlCommand(query, transactionCnn, transaction);
 			MemoryStream stream = new MemoryStream();
 			image.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
