@@ -52,11 +52,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; every row of the company's table is always returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteAccesosFranjas> Select(Func<LiteAccesosFranjas, bool> predicate = null)
 		{
-			return RetrieveAllAccessTimeSlotsFromDb();
+			return Filter(RetrieveAllAccessTimeSlotsFromDb(), predicate);
 		}
 
 		/// <summary>

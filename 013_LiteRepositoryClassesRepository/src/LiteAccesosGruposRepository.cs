@@ -18,11 +18,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; all rows are always returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteAccesosGrupos> Select(Func<LiteAccesosGrupos, bool> predicate = null)
 		{
-			return RetrieveAllAccessGroupsFromDatabase();
+			return Filter(RetrieveAllAccessGroupsFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteAccesosGrupos> RetrieveAllAccessGroupsFromDatabase()

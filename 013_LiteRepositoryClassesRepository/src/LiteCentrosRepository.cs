@@ -19,11 +19,11 @@ namespace LiteRepository.Classes.Repository
 		}
 
 		/// <summary>
-		/// The predicate is ignored; every centre is returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteCentros> Select(Func<LiteCentros, bool> predicate = null)
 		{
-			return RetrieveLiteCentrosFromDatabase();
+			return Filter(RetrieveLiteCentrosFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteCentros> RetrieveLiteCentrosFromDatabase()

@@ -18,11 +18,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; all rows are always returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteEmpleadosAcceso> Select(Func<LiteEmpleadosAcceso, bool> predicate = null)
 		{
-			return RetrieveAllLiteEmpleadosAccesoFromDatabase();
+			return Filter(RetrieveAllLiteEmpleadosAccesoFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteEmpleadosAcceso> RetrieveAllLiteEmpleadosAccesoFromDatabase()

@@ -18,11 +18,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; every fingerprint row is returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteEmpleadosHuellas> Select(Func<LiteEmpleadosHuellas, bool> predicate = null)
 		{
-			return RetrieveAllLiteEmpleadosHuellasFromDatabase();
+			return Filter(RetrieveAllLiteEmpleadosHuellasFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteEmpleadosHuellas> RetrieveAllLiteEmpleadosHuellasFromDatabase()

@@ -19,11 +19,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; all employees are returned, so callers filter in memory.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteEmpleados> Select(Func<LiteEmpleados, bool> predicate = null)
 		{
-			return RetrieveLiteEmpleadosFromDatabase();
+			return Filter(RetrieveLiteEmpleadosFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteEmpleados> RetrieveLiteEmpleadosFromDatabase()

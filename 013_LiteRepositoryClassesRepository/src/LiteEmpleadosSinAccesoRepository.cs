@@ -19,11 +19,11 @@ namespace LiteRepository.Classes.Repository
 		{ }
 
 		/// <summary>
-		/// The predicate is ignored; every blocked period is returned.
+		/// Returns the rows matching the predicate, or every row when it is null.
 		/// </summary>
 		public IEnumerable<LiteEmpleadosSinAcceso> Select(Func<LiteEmpleadosSinAcceso, bool> predicate = null)
 		{
-			return RetrieveAllLiteEmpleadosSinAccesoFromDatabase();
+			return Filter(RetrieveAllLiteEmpleadosSinAccesoFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteEmpleadosSinAcceso> RetrieveAllLiteEmpleadosSinAccesoFromDatabase()

@@ -26,11 +26,11 @@ namespace LiteRepository.Classes.Repository
 		}
 
 		/// <summary>
-		/// The predicate is ignored; every company is returned.
+		/// Returns the companies matching the predicate, or every company when it is null.
 		/// </summary>
 		public IEnumerable<LiteEmpresas> Select(Func<LiteEmpresas, bool> predicate = null)
 		{
-			return RetrieveAllCompaniesFromDatabase();
+			return Filter(RetrieveAllCompaniesFromDatabase(), predicate);
 		}
 
 		private IEnumerable<LiteEmpresas> RetrieveAllCompaniesFromDatabase()

@@ -2,6 +2,7 @@ using BD;
 using ExtensionMethods;
 using IRepository;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
@@ -31,6 +32,14 @@ namespace LiteRepository.Classes.Repository
 		protected LiteGeneralRepository(DbSettings databaseSettings)
 			: base(databaseSettings)
 		{ }
+
+		/// <summary>
+		/// The rows that match the predicate, or all of them when it is null.
+		/// </summary>
+		protected static IEnumerable<T> Filter(IEnumerable<T> rows, Func<T, bool> predicate)
+		{
+			return predicate == null ? rows : rows.Where(predicate).ToList();
+		}
 
 		protected override string GetTableName(string companyId = null)
 		{
