@@ -113,14 +113,14 @@ namespace Pabo.Calendar
             if (m_buttonState == State.Up)
             {
                 m_cycles++;
-                // Goes through Value, so each repeat raises ValueChanged; the result is not
-                // clamped to MinValue/MaxValue.
-                Value++;
+                // Goes through Value, so each repeat raises ValueChanged; the result stops at
+                // MinValue/MaxValue.
+                if (Value < MaxValue) Value++;
             }
             else if (m_buttonState == State.Down)
             {
                 m_cycles++;
-                Value--;
+                if (Value > MinValue) Value--;
             }
             if (m_cycles > 2 && m_cycles < 4)
             {
@@ -163,7 +163,7 @@ namespace Pabo.Calendar
         {
             if (m_error)
             {
-                m_errorMessage.Dispose();
+                if (m_errorMessage != null) m_errorMessage.Dispose();
                 m_error = false;
             }
         }
@@ -335,6 +335,7 @@ namespace Pabo.Calendar
                 m_editingValue = MinValue;
             }
             Value = m_editingValue;
+            base.OnValidating(e);
         }
 
         public int MaxValue
@@ -490,12 +491,12 @@ namespace Pabo.Calendar
                 if (buttonUp.Contains(e.Location))
                 {
                     m_buttonState = State.Up;
-                    Value++;
+                    if (Value < MaxValue) Value++;
                 }
                 else
                 {
                     m_buttonState = State.Down;
-                    Value--;
+                    if (Value > MinValue) Value--;
                 }
 
                 Invalidate();
@@ -778,6 +779,7 @@ namespace Pabo.Calendar
                     OnValidating(new System.ComponentModel.CancelEventArgs());
                     break;
             }
+            Invalidate();
             base.OnKeyDown(e);
         }
 
@@ -815,6 +817,7 @@ namespace Pabo.Calendar
                 m_hasNegativeZero = false;
                 m_firstInput = false;
             }
+            Invalidate();
             base.OnKeyPress(e);
         }
 
@@ -836,13 +839,14 @@ namespace Pabo.Calendar
             string wantedText = Text;
             if (SelectionLength > 0 && this.Focused)
             {
+                int selectionLength = Math.Min(SelectionLength, wantedText.Length - SelectionStart);
                 float begin = GetTextSize(g, wantedText.Substring(0, SelectionStart), this.Font, this.Size).Width + 4;
-                float end = GetTextSize(g, wantedText.Substring(0, SelectionStart + SelectionLength), this.Font, this.Size).Width + 4;
+                float end = GetTextSize(g, wantedText.Substring(0, SelectionStart + selectionLength), this.Font, this.Size).Width + 4;
                 float height = this.Font.Height + 1;
                 g.FillRectangle(SystemBrushes.Highlight, begin, 3, end - begin + 1, this.Font.Height);
                 g.DrawString(wantedText.Substring(0, SelectionStart), this.Font, new SolidBrush(m_foreColor), 2, 3);
-                g.DrawString(wantedText.Substring(SelectionStart, SelectionLength), this.Font, SystemBrushes.HighlightText, begin - 2, 3);
-                g.DrawString(wantedText.Substring(SelectionStart + SelectionLength, this.Text.Length - (SelectionStart + SelectionLength)), this.Font, System.Drawing.SystemBrushes.ControlText, end - 2, 3);
+                g.DrawString(wantedText.Substring(SelectionStart, selectionLength), this.Font, SystemBrushes.HighlightText, begin - 2, 3);
+                g.DrawString(wantedText.Substring(SelectionStart + selectionLength, wantedText.Length - (SelectionStart + selectionLength)), this.Font, System.Drawing.SystemBrushes.ControlText, end - 2, 3);
             }
             else
             {
@@ -852,14 +856,14 @@ namespace Pabo.Calendar
 
         /// <summary>
         /// When the text is wider than the box, it is cut to the characters that fit, searching
-        /// from a start guess scaled by Width*100/textWidth.
+        /// from a start guess of the text length scaled by Width/textWidth.
         /// </summary>
         private string DecideVisibleText(System.Drawing.Graphics g)
         {
             int textWidth = GetTextSize(g, this.Text, this.Font, this.Size).Width + 4;
             if (textWidth > Width - 4)
             {
-                int pointedChar = SearchPointedChar(this.Width * 100 / textWidth, this.Width);
+                int pointedChar = SearchPointedChar(Math.Min(this.Text.Length, this.Text.Length * this.Width / textWidth), this.Width);
                 return this.Text.Substring(0, pointedChar);
             }
             else
