@@ -90,7 +90,8 @@ namespace BD {
                 String[] serverAndPort = serverAddress.Split(',');
                 if (serverAndPort.Length == 2) {
                     connectionString = string.Format("SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120", serverAndPort[0], serverAndPort[1], database, user, password);
-                } 
+                } else
+                    connectionString = string.Format("SERVER = (DESCRIPTION = (ADDRESS_LIST = (ADDRESS = (PROTOCOL = TCP)(HOST = {0})(PORT = {1})))(CONNECT_DATA =(SERVICE_NAME = {2})));User ID={3};Password={4};Min Pool Size=10;Connection Lifetime=120", serverAndPort[0], "1521", database, user, password);
             }
             return (connectionString);
         }
@@ -591,6 +592,11 @@ namespace BD {
                 transaction.Dispose();
                 transaction = null;
             }
+            if (transactionCnn != null) {
+                transactionCnn.Close();
+                transactionCnn.Dispose();
+                transactionCnn = null;
+            }
         }
 
         //rollback the transaction
@@ -599,7 +605,7 @@ namespace BD {
                 if (IsTransactionOpen()) {
                     transaction.Rollback();
                 }
-                CloseConnection();
+                CloseTransaction();
                 return true;
             } catch (System.InvalidOperationException ex) {
                 Err.Description = ex.Message;
