@@ -295,7 +295,7 @@ namespace BD
             IDB transaction = IDB.Create();
             bool success = true;
 
-            for (int i = 0; i < _systemTables.Count; i++)
+            for (int i = 0; success && i < _systemTables.Count; i++)
             {
                 // Tables that already exist are skipped, so the method can be run again on an
                 // existing database.
