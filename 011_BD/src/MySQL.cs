@@ -291,7 +291,7 @@ namespace BD
         {
             for (int i = 0; i < values.Length; i++)
             {
-                values[i] = values[i].Replace("'", "''").Replace("\\", "\\\\");
+                values[i] = values[i] == null ? string.Empty : values[i].Replace("'", "''").Replace("\\", "\\\\");
             }
             string query = string.Format("INSERT INTO {0} (`{1}`) VALUES ('{2}')", table, string.Join("`,`", columns), string.Join("', '", values));
 
@@ -304,7 +304,7 @@ namespace BD
             string[] update = new string[columns.Length];
             for (int i = 0; i < columns.Length; i++)
             {
-                update[i] = string.Format("`{0}` = '{1}'", columns[i], values[i].Replace("'", "''").Replace("\\", "\\\\"));
+                update[i] = string.Format("`{0}` = '{1}'", columns[i], (values[i] ?? string.Empty).Replace("'", "''").Replace("\\", "\\\\"));
             }
             if (key == string.Empty)
             {
@@ -866,7 +866,6 @@ namespace BD
                     transactionCmd = new MySqlCommand(query, transactionCnn, transaction);
                 }
                 transactionCmd.CommandText = query;
-                transactionCmd.ExecuteNonQuery();
 
                 object ob = transactionCmd.ExecuteScalar();
                 if (ob == DBNull.Value)
