@@ -99,6 +99,10 @@ namespace BD.Tests
             using (IDB transaction = IDB.Create())
                 Assert.True(transaction.TransactionalNonQuery("DELETE FROM Fichas[c]") && transaction.RollbackTransaction());
             Assert.Equal(4L, IDB.Scalar("SELECT COUNT(*) FROM Fichas[c]"));
+            using (IDB transaction = IDB.Create())
+                Assert.True(transaction.TransactionScalar("INSERT INTO Fichas[c] (Codigo) VALUES ('00005')") == 0 && transaction.CommitTransaction());
+            Assert.True(IDB.Save("Fichas[c]", new[] { "Codigo", "Nombre" }, new[] { "00006", null }));
+            Assert.Equal(6L, IDB.Scalar("SELECT COUNT(*) FROM Fichas[c]"));
 
             Assert.True(IDB.PictureBoxToBD(new Bitmap(6, 4), "Fichas[c]", "Foto", "WHERE Codigo = '00001'"));
             using (IDB reader = IDB.Create("SELECT Foto FROM Fichas[c] WHERE Codigo = '00001'"))
@@ -159,6 +163,7 @@ namespace BD.Tests
             Assert.Equal(FieldExists.FieldExits, IDB.FieldExits("FICHAS01", "Horas"));
             using (IDB reader = IDB.Create("SELECT UltimaVersion FROM EMPRESAS"))
                 Assert.True(reader.Read() && reader.GetString("UltimaVersion") == "1.100");
+            Assert.True(new Fichas(1.1).DropTable("01", null) && !IDB.TableExists("FICHAS01"));
         }
 
         [Fact]

@@ -83,6 +83,16 @@ namespace Configurador.Tests
                 Assert.Equal("ana", Text(f, "txtUsuario"));
                 Assert.Equal("SecuTime", Text(f, "txtDatabase"));
             }
+
+            // A saved Access file keeps its own path once the form is activated.
+            ConnectionSettings.ServerType = ServerType.Access;
+            ConnectionSettings.ServerAddress = "/tmp/Empresa.mdb";
+            using (frmConfigurador f = Open())
+            {
+                // Raised as Windows raises it when the form first gets the focus.
+                typeof(Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { EventArgs.Empty });
+                Assert.Equal("/tmp/Empresa.mdb", Text(f, "txtDireccion"));
+            }
         }
 
         [Fact]

@@ -76,6 +76,9 @@ namespace Controls.Tests
             Assert.Equal("Formato de Hora Incorrecto", h.Error);
             h.Enter();
             Assert.Equal("2460", h.Text);
+            h.Text = "abcd";
+            h.Leave();
+            Assert.False(h.Valido);
             h.FindForm().Dispose();
         }
 

@@ -163,6 +163,9 @@ namespace Controls.Tests
             p.Key(Keys.Right);
             p.Type("2030");
             Assert.Equal(new DateTime(2024, 12, 7), p.Value);
+            p.Value = new DateTime(2024, 2, 29);
+            p.Type("2023");
+            Assert.Equal(new DateTime(2023, 2, 28), p.Value);
             p.Value = new DateTime(2019, 5, 5);
             Assert.Equal(new DateTime(2020, 1, 1), p.Value);
 

@@ -202,6 +202,7 @@ namespace Devices.Tests
             Assert.True(new DeviceExport("1").ExportEmployees(folder, "01", ExportationType.UserInfoAndFingerprintTemplates, new List<EmployeeUSBInfo> { ana, luis }));
             Assert.Equal(144, new FileInfo(Path.Combine(folder, "user.dat")).Length);
             Assert.True(File.Exists(Path.Combine(folder, "template.fp10")));
+            Assert.False(new DeviceExport("1").ExportEmployees(Path.Combine(folder, "missing"), "01", ExportationType.UserInfoAndFingerprintTemplates, new List<EmployeeUSBInfo> { ana }));
 
             ImportColouredScreenEmployeesUSBBase import = new ImportColouredScreenEmployeesUSBBase("1");
             Assert.True(import.GetEmployees(Path.Combine(folder, "user.dat"), "01"), IDB.Err.Description);

@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using Xunit;
 
@@ -55,6 +56,10 @@ namespace Repository.Tests
             Assert.Throws<DuplicatedEntityException>(() => repository.Add(new LiteCentros { Codigo = "01" }));
             repository.Add(new LiteCentros { Codigo = "04", Descripcion = "Nuevo" });
             repository.Update(new LiteCentros { Codigo = "01", Descripcion = "Cambiado" });
+            repository.GetContext(c => c.Codigo == "01" || c.Codigo == second);
+            Assert.Equal("Cambiado", repository.Find(c => c.Codigo == "01").Descripcion);
+            repository.Add(new LiteCentros { Codigo = "05", Descripcion = "Anulado" });
+            repository.Delete(repository.Find(c => c.Codigo == "05"));
             repository.Delete(repository.Find(c => c.Codigo == "02"));
             repository.SaveChanges();
 
@@ -105,6 +110,25 @@ namespace Repository.Tests
             var rows = (IEnumerable)select.Invoke(Activator.CreateInstance(repositoryType, Settings), new object[] { null });
 
             AssertSameValues(sample, Assert.Single(rows.Cast<object>()));
+            var none = Expression.Lambda(typeof(Func<,>).MakeGenericType(entityType, typeof(bool)), Expression.Constant(false), Expression.Parameter(entityType)).Compile();
+            Assert.Empty((IEnumerable)select.Invoke(Activator.CreateInstance(repositoryType, Settings), new object[] { none }));
+        }
+
+        [Fact]
+        public void ContextFilterKeepsComparisonsAndGroupedConditions()
+        {
+            CreateTable("EMPLEADOS_SIN_ACCESO1", typeof(LiteEmpleadosSinAcceso));
+            var day = new DateTime(2024, 1, 10);
+            Insert("EMPLEADOS_SIN_ACCESO1", new LiteEmpleadosSinAcceso { IdEmpleado = "1", Desde = day.AddDays(5), Hasta = day.AddDays(9) });
+            Insert("EMPLEADOS_SIN_ACCESO1", new LiteEmpleadosSinAcceso { IdEmpleado = "2", Desde = day.AddDays(-5), Hasta = day.AddDays(9) });
+            Insert("EMPLEADOS_SIN_ACCESO1", new LiteEmpleadosSinAcceso { IdEmpleado = "3", Desde = day.AddDays(5), Hasta = day.AddDays(9) });
+            var repository = new LiteEmpleadosSinAccesoRepository(Settings);
+
+            repository.GetContext(p => p.Desde > day && (p.IdEmpleado == "1" || p.IdEmpleado == "2"));
+
+            Assert.True(repository.Contains(new LiteEmpleadosSinAcceso { IdEmpleado = "1", Desde = day.AddDays(5) }));
+            Assert.False(repository.Contains(new LiteEmpleadosSinAcceso { IdEmpleado = "2", Desde = day.AddDays(-5) }));
+            Assert.False(repository.Contains(new LiteEmpleadosSinAcceso { IdEmpleado = "3", Desde = day.AddDays(5) }));
         }
 
         [Fact]

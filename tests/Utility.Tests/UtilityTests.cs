@@ -35,6 +35,7 @@ namespace Utility.Tests
             Assert.True(CalendarFunctions.IsValidTime("2359"));
             Assert.True(CalendarFunctions.IsValidTime("235959"));
             Assert.False(CalendarFunctions.IsValidTime("2400"));
+            Assert.False(CalendarFunctions.IsValidDate("2024") || CalendarFunctions.IsValidDate("20240100") || CalendarFunctions.IsValidTime("123"));
 
             Assert.Equal(new DateTime(2024, 3, 31), CalendarFunctions.EasterSundayOf(2024));
             Assert.Equal(new DateTime(2025, 4, 20), CalendarFunctions.EasterSundayOf(2025));
