@@ -742,6 +742,7 @@ namespace ZBCommonControls
                 IsPressed = false;
                 Invalidate(CreateRegion());
             }
+            base.OnKeyUp(e);
         }
 
         /// <summary>

@@ -621,12 +621,14 @@ namespace ZBCommonControls
 
 			DroppedDown = !DroppedDown;
 			this.Focus();
+			base.OnMouseDown(e);
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
 			Pressed = false;
 			Invalidate(ButtonRectangle);
+			base.OnMouseUp(e);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)

@@ -657,6 +657,7 @@ namespace ZBCommonControls
             {
                 Cursor = Cursors.IBeam;
             }
+            base.OnMouseMove(e);
         }
 
         protected override void OnPaintBackground(PaintEventArgs pevent)
@@ -784,6 +785,7 @@ namespace ZBCommonControls
         {
             this.Pressed = false;
             this.Invalidate(this._buttonRectangle);
+            base.OnMouseUp(e);
         }
 
         protected override bool IsInputKey(Keys keyData)
