@@ -112,8 +112,6 @@ namespace BD
             }
             else
             {
-                cnnString = string.Empty;
-
                 string[] serverAddressArray = serverAddress.Split(new char[] { ',' });
 
                 if (serverAddressArray.Length == 2)

@@ -82,7 +82,7 @@ namespace BD {
         //obtener el connectionString
         public static String ReturnConnectionString(string user, string password, string database,
                                                             int authentificationType, string serverAddress) {
-            String connectionString =  String.Empty;
+            String connectionString;
             if (authentificationType != (Int32)AuthentificationSystem.TrustedConnection) {
                 connectionString = string.Format("Data Source={0};User ID={1};Password={2};Min Pool Size=10;Connection Lifetime=120", serverAddress, user, password);
             } else {

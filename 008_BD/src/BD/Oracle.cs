@@ -97,7 +97,7 @@ namespace BD {
 
         public static string ReturnConnectionString(string user, string password, string database,
             int authentificationType, string serverAddress) {
-            var returnValue = string.Empty;
+            string returnValue;
             if (authentificationType == 0) {
                 var splitAdress = serverAddress.Split(',');
                 if (splitAdress.Length == 2) {
