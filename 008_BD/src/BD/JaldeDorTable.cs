@@ -518,7 +518,6 @@ namespace BD
                 // PadLeft(24) followed by Substring(0, 24) keeps the first 24 characters of a
                 // longer name and leaves a shorter name unchanged after Trim. For example, a
                 // 30-character name becomes its first 24 characters, then companyId is appended.
-                // CreateConstraint uses 30 instead, so the two names can differ for long tables.
                 sb.Append("CONSTRAINT " + "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId + " PRIMARY KEY (");
                 sb.Append(String.Join(", ", primaryKeys.ToArray()));
                 sb.Append(")");
@@ -671,9 +670,8 @@ namespace BD
 
         private bool DropConstraint(string companyId, double currentVersion, TELVORIA transaction)
         {
-            // This name is not truncated the way the creation paths truncate it, so on long table
-            // names it may not match the stored constraint.
-            string constraintName = "PK_" + m_tableName + companyId;
+            // Cut at 24 characters like the creation paths, so it matches the stored constraint.
+            string constraintName = "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
             string dropQuery;
 
             if (transaction.CurrentServer != ServerType.MySql)
@@ -733,8 +731,8 @@ namespace BD
         private bool CreateConstraint(string companyId, TELVORIA transaction)
         {
             bool bRes = true;
-            // Keeps the first 30 characters of the table name before companyId is appended.
-            string constraintName = "PK_" + m_tableName.PadLeft(30).Substring(0, 30).Trim() + companyId;
+            // Keeps the first 24 characters of the table name before companyId is appended.
+            string constraintName = "PK_" + m_tableName.PadLeft(24).Substring(0, 24).Trim() + companyId;
             string[] primaryKeys = m_columns.Where(column => column.IsPrimaryKey && (!column.IsObsolete)).Select(column => column.Name).ToArray();
 
             if (primaryKeys.Length > 0)
@@ -904,8 +902,6 @@ namespace BD
             string changeCommand;
             bool bRes = true;
 
-            // The before-hook can run twice on the SQL Server and Oracle paths, once here and once
-            // before the final command.
             if (column.BeforeUpdateMethod != null)
             {
                 bRes = column.BeforeUpdateMethod(companyId, transaction);
@@ -955,7 +951,7 @@ namespace BD
                     if (bRes)
                     {
                         // The drop of Aux is not run here. It becomes the command executed below,
-                        // between the hooks.
+                        // before the after-hook.
                         changeCommand = String.Format("ALTER TABLE {0} DROP (Aux)", tableName);
                     }
                     break;
@@ -976,14 +972,9 @@ namespace BD
 
             if (bRes)
             {
-                if (column.BeforeUpdateMethod != null)
-                {
-                    bRes = column.BeforeUpdateMethod(companyId, transaction);
-                }
-
                 bRes = transaction.TransactionalNonQuery(changeCommand);
 
-                if (column.AfterUpdateMethod != null)
+                if (bRes && column.AfterUpdateMethod != null)
                 {
                     bRes = column.AfterUpdateMethod(companyId, transaction);
                 }
