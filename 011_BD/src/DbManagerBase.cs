@@ -491,7 +491,7 @@ namespace BD
 
             for (int i = 0; i < _tables.Count; i++)
             {
-                success = _tables[i].DropTable(companyId, transaction);
+                success &= _tables[i].DropTable(companyId, transaction);
             }
 
             return success;
@@ -503,7 +503,7 @@ namespace BD
 
             for (int i = 0; i < listDbTable.Count; i++)
             {
-                success = listDbTable[i].DropTable(companyId, transaction);
+                success &= listDbTable[i].DropTable(companyId, transaction);
             }
 
             return success;
@@ -738,7 +738,7 @@ namespace BD
                     }
                 }
 
-                if (exists)
+                if (resultado && exists)
                     resultado = dbEmpresa[i].DropPrimaryKey(companyId, transaccion, currentVersion);
 
                 if (resultado && exists)

@@ -491,11 +491,11 @@ namespace BD
         public bool DropTables(string companyId, TELVORIA transaction)
         {
             bool rs = true;
-            // Unlike the create loops, every table is attempted, and the result reflects only the
-            // last drop.
+            // Unlike the create loops, every table is attempted, and the result is false if any
+            // drop failed.
             for (int i = 0; i < _tables.Count; i++)
             {
-                rs = _tables[i].DropTable(companyId, transaction);
+                rs &= _tables[i].DropTable(companyId, transaction);
             }
             return rs;
         }
@@ -511,7 +511,7 @@ namespace BD
             bool rs = true;
             for (int i = 0; i < listDbTable.Count; i++)
             {
-                rs = listDbTable[i].DropTable(companyId, transaction);
+                rs &= listDbTable[i].DropTable(companyId, transaction);
             }
             return rs;
         }

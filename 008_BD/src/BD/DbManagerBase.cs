@@ -473,7 +473,7 @@ namespace BD
             
             for (int i = 0; i < _tables.Count; ++i)
             {
-                result = _tables[i].DropTable(companyId, transaction);   
+                result &= _tables[i].DropTable(companyId, transaction);   
             }
             return result;
         }
@@ -488,7 +488,7 @@ namespace BD
 
             for (int i = 0; i < listDbTable.Count; ++i)
             {
-                result = listDbTable[i].DropTable(companyId, transaction);
+                result &= listDbTable[i].DropTable(companyId, transaction);
             }
             return result;
         }

@@ -360,16 +360,16 @@ namespace BD
         public bool DropTables(string companyId, TELVORIA transaction)
         {
             bool result = true;
-            // Every drop is attempted; the return value reflects only the last table.
+            // Every drop is attempted; the return value is false if any table failed.
             for (int i = 0; i < _tables.Count; i++)
-                result = _tables[i].DropTable(companyId, transaction);
+                result &= _tables[i].DropTable(companyId, transaction);
             return result;
         }
         public bool DropTables(string companyId, TELVORIA transaction, List<JaldeDorTable> listDbTable)
         {
             bool result = true;
             for (int i = 0; i < listDbTable.Count; i++)
-                result = listDbTable[i].DropTable(companyId, transaction);
+                result &= listDbTable[i].DropTable(companyId, transaction);
             return result;
         }
         public bool DropTable(string companyId, TELVORIA transaction, JaldeDorTable table)
