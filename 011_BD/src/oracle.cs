@@ -150,6 +150,7 @@ namespace BD {
         public static long Scalar(string Query) {
             long result = -1;
             try {
+                ParseQuery(ref Query);
                 if (!(IsOpen())) {
                     cnn = new System.Data.OracleClient.OracleConnection(connectionString);
                     cnn.Open();
