@@ -853,7 +853,7 @@ namespace BD
                     CloseReader();
                     break;
                 case ServerType.Oracle:
-                    exists = TransactionScalar("SELECT COUNT(*) FROM ALL_TABLES WHERE TABLE_NAME = '" + EscapeLiteral(tableName) + "'") > 0;
+                    exists = TransactionScalar("SELECT COUNT(*) FROM ALL_TABLES WHERE TABLE_NAME = '" + EscapeLiteral(tableName.ToUpper()) + "'") > 0;
                     break;
                 case ServerType.SQLite:
                     exists = TransactionScalar("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='" + EscapeLiteral(tableName) + "'") > 0;
