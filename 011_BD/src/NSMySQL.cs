@@ -852,7 +852,7 @@ namespace BD
 
     public bool TransactionTableExists(string tableName)
     {
-      long count = TransactionScalar("SELECT count(name) FROM sysobjects WHERE xtype = 'U' AND name='" + EscapeMySqlLiteral(tableName) + "'");
+      long count = TransactionScalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = '" + EscapeMySqlLiteral(tableName) + "'");
       if (count <= 0)
         return false;
       else

@@ -221,7 +221,7 @@ namespace BD
                     break;
 
                 case ServerType.Oracle:
-                    toReturn = TransactionScalar("SELECT COUNT(*) FROM ALL_TABLES WHERE TABLE_NAME = '" + tableLiteral + "'") > 0;
+                    toReturn = TransactionScalar("SELECT COUNT(*) FROM ALL_TABLES WHERE TABLE_NAME = '" + tableLiteral.ToUpper() + "'") > 0;
                     break;
 
                 case ServerType.SQLite:
