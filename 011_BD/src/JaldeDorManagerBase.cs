@@ -714,12 +714,13 @@ namespace BD
         #region private methods
 
         /// <summary>
-        /// Ejecutado al terminar 'm_bw'.
+        /// Ejecutado al terminar 'm_bw'. Listeners get the worker's arguments, whose Error is set
+        /// when the update failed.
         /// </summary>
         private void m_bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (UpdateDatabaseFinished != null)
-                UpdateDatabaseFinished(this, new EventArgs());
+                UpdateDatabaseFinished(this, e);
 
             if (m_bw != null)
             {

@@ -558,10 +558,10 @@ namespace BD
         }
         void m_bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Raised on success and on failure alike; an exception from DoWork is only in e.Error,
-            // which is not passed on.
+            // Raised on success and on failure alike; listeners get e, whose Error holds the
+            // exception from DoWork.
             if (UpdateDatabaseFinished != null)
-                UpdateDatabaseFinished(this, new EventArgs());
+                UpdateDatabaseFinished(this, e);
             if (m_bw != null)
             {
                 m_bw.Dispose();
