@@ -327,7 +327,7 @@ namespace Utils
             {
                 exito = dr.CommitTransaction();
             }
-            if (!exito && photo != null)
+            if (!exito)
             {
                 dr.RollbackTransaction();
             }
