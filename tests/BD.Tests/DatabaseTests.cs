@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using Utils;
 using Xunit;
 
@@ -138,6 +140,8 @@ namespace BD.Tests
             using (TELVORIA previous = db.Previous("FICHAS01", "Codigo", "00001"))
                 Assert.True(previous.Read() && previous.GetString("Codigo") == "00002");
 
+            if (db is NSMySQL mySql)
+                Assert.True(mySql.TransactionTableExists("FICHAS01"));
             Assert.Equal(2L, db.TransactionScalar("SELECT COUNT(*) FROM FICHAS01"));
             Assert.True(db.TransactionSave("FICHAS01", new[] { "Codigo", "Nombre" }, new[] { "00003", "Rosa" }));
             Assert.True(db.CommitTransaction());
@@ -190,6 +194,15 @@ namespace BD.Tests
             db.Query("SELECT UltimaVersion FROM EMPRESAS");
             Assert.True(db.Read() && db.GetString("UltimaVersion") == "1.1");
             db.Dispose();
+
+            // A company without tables fails to update, and the finished event says so.
+            Exception error = null;
+            ManualResetEvent finished = new ManualResetEvent(false);
+            manager = new JaldeDorManager(settings.Id);
+            manager.UpdateDatabaseFinished += (sender, e) => { error = (e as AsyncCompletedEventArgs)?.Error; finished.Set(); };
+            manager.UpdateVersion("99", 1);
+            Assert.True(finished.WaitOne(60000));
+            Assert.NotNull(error);
         }
     }
 }
