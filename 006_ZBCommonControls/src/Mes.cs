@@ -384,14 +384,21 @@ public class Mes : UserControl {
         // value has to use the same format for the change to appear here.
         if ((m_allDaysInfo.TryGetValue(this.Year.ToString() + this.Month.ToString().PadLeft(2, '0') + dayOfMonth.ToString().PadLeft(2, '0'), out allDayInfo)))
         {
-            // Only days with a recorded entry are filled from its NewValue; the other days keep
-            // whatever ids their cell already held.
+            // Only days with a recorded entry are filled from its NewValue; the other days have
+            // their ids cleared, as ClearDays does, so nothing is kept from the month shown before.
             dayInfo.Comments = allDayInfo.NewValue.Comments;
             dayInfo.DayTypeId = allDayInfo.NewValue.DayTypeId;
             dayInfo.EventId = allDayInfo.NewValue.EventId;
             dayInfo.VariantId = allDayInfo.NewValue.VariantId;
             dayInfo.VariantType = (int)allDayInfo.NewValue.VariantType;
             dayInfo.WorkdayId = allDayInfo.NewValue.WorkdayId;
+        }
+        else
+        {
+            dayInfo.DayTypeId = string.Empty;
+            dayInfo.EventId = string.Empty;
+            dayInfo.VariantId = string.Empty;
+            dayInfo.WorkdayId = string.Empty;
         }
         this.SelectedDays.Clear();
     }
