@@ -945,10 +945,10 @@ namespace ZBCommonControls
 			// An empty key falls back to the item text, so AddItem("Red") is looked up by "Red".
 			ici.Key = key == string.Empty ? item : key;
 			ici.Image = image;
-			container.Control.Items.Add( ici );
-			// Throws if the key is already present, but only after the item has been added to the
-			// list, so the list and the key lookup go out of step.
+			// Throws if the key is already present, before the item reaches the list, so the list
+			// and the key lookup stay in step.
 			itemKeys.Add( ici.Key, ici );
+			container.Control.Items.Add( ici );
 			isDictionaryReady = true;
 		}
 
@@ -961,8 +961,8 @@ namespace ZBCommonControls
 				if (width > itemWidth) itemWidth = width;
 			}
 			
-			container.Control.Items.Add( item );
 			itemKeys.Add( item.Key, item );
+			container.Control.Items.Add( item );
 			isDictionaryReady=true;
 		}
 
@@ -975,8 +975,8 @@ namespace ZBCommonControls
 				if (width > itemWidth) itemWidth = width;
 			}
 
-			container.Control.Items.Add( item );
 			itemKeys.Add( item.Key, item );
+			container.Control.Items.Add( item );
 			isDictionaryReady=true;
 		}
 
@@ -1006,8 +1006,8 @@ namespace ZBCommonControls
 			ici.Key = szKey == string.Empty ? szLabel : szKey;
 			ici.Image = img;
 			ici.BackColour = backColour;
-			container.Control.Items.Add( ici );
 			itemKeys.Add( ici.Key, ici );
+			container.Control.Items.Add( ici );
 			isDictionaryReady = true;
 		}
 
