@@ -884,7 +884,7 @@ namespace ZBCommonControls
             int SizeWidth = this.GetTextSize(g, this.Text, this.Font, this.Size).Width + 4;
             if (SizeWidth > this.Width - 4)
             {
-                int Pointer = SearchPointedChar(this.Width * 100 / SizeWidth, this.Width);
+                int Pointer = SearchPointedChar((Text.Length * (this.Width - 4)) / SizeWidth, this.Width);
                 return Text.Substring(0, Pointer);
             }
             else
