@@ -94,6 +94,9 @@ namespace Controls.Tests
             cb.SelectItem("R");
             Assert.Equal(1, cb.SelectedIndex);
             Assert.False(cb.HasError);
+            cb.AddItem("Azul");
+            Assert.Throws<ArgumentException>(() => cb.AddItem("Azul"));
+            Assert.Equal(4, cb.ItemCount); // a refused key leaves the list as it was
             cb.FindForm().Dispose();
         }
 
@@ -215,6 +218,8 @@ namespace Controls.Tests
             Assert.Equal(Color.Gold, m.MonthDays[10].BackColor);
             Assert.Equal(m.MonthDays[9].ColorMark, m.MonthDays[9].BackColor);
             Assert.Equal(3, m.GetModifiedDays().Count);
+            m.Month = 4; // the cell that showed 5 March now shows 9 April, which has no entry
+            Assert.Equal(string.Empty, m.MonthDays[8].Event.Text);
             m.FindForm().Dispose();
         }
     }
