@@ -18,12 +18,21 @@ namespace IRepository
         {
             string output = "";
 
+            // A boolean member on its own, such as x => x.Sin1, is a comparison with true.
+            if (expression is MemberExpression && expression.Type == typeof(bool))
+                expression = Expression.Equal(expression, Expression.Constant(true));
+
             var left = GetLeftNode(expression);
             var right = GetRightNode(expression);
+            if (left is UnaryExpression && left.NodeType == ExpressionType.Convert)
+                left = ((UnaryExpression)left).Operand;
             if (right is UnaryExpression && right.NodeType == ExpressionType.Convert)
                 right = ((UnaryExpression)right).Operand;
 
             string equalty = GetEqualty(expression);
+            // Both sides of AND and OR are whole conditions, a lone boolean member among them.
+            if (expression.NodeType == ExpressionType.AndAlso || expression.NodeType == ExpressionType.OrElse)
+                return $"({GetValueAsString(left)} {equalty} {GetValueAsString(right)})";
 
             if (left is MemberExpression)
             {
