@@ -139,9 +139,13 @@ namespace Repository.Tests
             var slot = (LiteAccesosFranjas)Sample(typeof(LiteAccesosFranjas));
             var otherTerminal = (LiteAccesosFranjas)Sample(typeof(LiteAccesosFranjas));
             otherTerminal.IdTerminal = "2";
+            otherTerminal.Sin1 = false;
 
             repository.Add(slot);
             repository.Add(otherTerminal);
+            var withoutMondays = new LiteAccesosFranjasRepository(Settings);
+            withoutMondays.GetContext(f => f.Sin1 && f.IdTerminal != "9");
+            Assert.True(withoutMondays.Contains(slot) && !withoutMondays.Contains(otherTerminal));
             AssertSameValues(slot, Assert.Single(repository.Select()));
 
             repository.Delete(otherTerminal);
