@@ -56,7 +56,8 @@ namespace Utils
 
         public void Dispose()
         {
-            this.calendar.Dispose();
+            // The calendar exists only once StartManager has got past the configuration.
+            this.calendar?.Dispose();
             employees.Clear();
             incidents.Clear();
             _terminals.Clear();
@@ -709,7 +710,8 @@ namespace Utils
 
         public void Dispose()
         {
-            data.Clear();
+            // The list exists only once a file has been loaded.
+            data?.Clear();
             data = null;
             checks.Dispose();
             checks = null;
@@ -835,7 +837,7 @@ namespace Utils
                     }
                     check.TerminalId = value.Substring(19, 2);
                     check.Group = group;
-                    check.TerminalType = Conversor.StringToInt(value.Substring(0, 2));
+                    check.TerminalType = (int)checks.GetTerminal(check.TerminalId).Type;
                 }
             }
             return check;
