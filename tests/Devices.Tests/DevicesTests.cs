@@ -109,6 +109,7 @@ namespace Devices.Tests
                 reader.Dispose();
             }
 
+            CopFileReader.CreateReader("1", Software.ZkTimePro, CopReader.OldReader).Dispose(); // never started
             Assert.False(CopFileReader.CreateReader("1", Software.ZkTimePro, CopReader.OldReader).LoadCopFile(newFile));
             Assert.Equal("El archivo seleccionado no es un archivo de importación de fichajes válido.", IDB.Err.Description);
             Assert.False(CopFileReader.CreateReader("1", Software.ZkTimePro, CopReader.NewReader).LoadCopFile(oldFile));
