@@ -815,7 +815,7 @@ namespace Utils
             {
                 if (CalendarFunctions.IsValidTime(value.Substring(13, 6)) && CalendarFunctions.IsValidDate(value.Substring(5, 8)))
                 {
-                    checks.GetTerminal(value.Substring(19, 2));
+                    Terminal terminal = checks.GetTerminal(value.Substring(19, 2));
                     // An unknown employee gives an empty code and name, but the check is still
                     // filled in.
                     Employee emp = checks.GetEmployee(value.Substring(0, 5));
@@ -837,7 +837,7 @@ namespace Utils
                     }
                     check.TerminalId = value.Substring(19, 2);
                     check.Group = group;
-                    check.TerminalType = (int)checks.GetTerminal(check.TerminalId).Type;
+                    check.TerminalType = (int)terminal.Type;
                 }
             }
             return check;
