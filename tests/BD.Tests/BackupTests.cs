@@ -63,6 +63,15 @@ namespace BD.Tests
                 "Codigo\u000200009\u0001Nombre\u0002Eva\u0001TipoMensaje\u000213\u0001" });
             Assert.True(backup.RestoreOldBackup(old, "01"));
             Assert.Equal(1L, IDB.Scalar("SELECT COUNT(*) FROM FICHAS01 WHERE Codigo = '00009' AND Nombre = 'Eva'"));
+
+            // A photo-punch table whose second row is too long is rolled back whole.
+            Assert.True(IDB.NonQuery("CREATE TABLE FICHAJES_FOTOS01 (IdEmpleado CHAR(5), FechaOriginal CHAR(10), Foto LONGBLOB)"));
+            Assert.True(IDB.Save("FICHAJES_FOTOS[c]", new[] { "IdEmpleado" }, new[] { "00001" }));
+            File.WriteAllLines(old, new[] { "IdEmpleado\u000200002\u0001FechaOriginal\u00022024-03-14\u0001", "IdEmpleado\u0002000003\u0001FechaOriginal\u00022024-03-14\u0001", "" });
+            StreamReader photos = new StreamReader(old);
+            Assert.False(backup.RestoreTable(ref photos, "FICHAJES_FOTOS", new[] { "IDEMPLEADO", "FECHAORIGINAL" }, "01", IDB.Create()));
+            photos.Close();
+            Assert.Equal(1L, IDB.Scalar("SELECT COUNT(*) FROM FICHAJES_FOTOS01 WHERE IdEmpleado = '00001'"));
         }
 
         [Fact]

@@ -1598,7 +1598,7 @@ namespace BD.BackupClasses
                 }
             }
             
-            if (table.StartsWith("FICHAJES_FOTOS"))
+            if (success && table.StartsWith("FICHAJES_FOTOS"))
                 success = transaction.TransactionalNonQuery("UPDATE " + table + " SET IdEmpleado = '' WHERE IdEmpleado is null");
 								
 			if (success)
