@@ -120,6 +120,8 @@ namespace BD
                     return new Access(Query);
                 case ServerType.Oracle:
                     return new Oracle(Query);
+                case ServerType.SQLite:
+                    return new SQLite(Query);
             }
             return null;
         }
@@ -307,6 +309,8 @@ namespace BD
                     return Oracle.Scalar(query);
                 case ServerType.Access:
                     return Access.Scalar(query);
+                case ServerType.SQLite:
+                    return SQLite.Scalar(query);
             }
             return 0;
         }
@@ -324,6 +328,8 @@ namespace BD
                     return Oracle.Save(table, columns, values);
                 case ServerType.Access:
                     return Access.Save(table, columns, values);
+                case ServerType.SQLite:
+                    return SQLite.Save(table, columns, values);
             }
             return true;
         }
@@ -341,6 +347,8 @@ namespace BD
                     return Oracle.Save(table, columns, values, key);
                 case ServerType.Access:
                     return Access.Save(table, columns, values, key);
+                case ServerType.SQLite:
+                    return SQLite.Save(table, columns, values, key);
             }
             return true;
         }
@@ -358,6 +366,8 @@ namespace BD
                     return Access.Delete(table);
                 case ServerType.Oracle:
                     return Oracle.Delete(table);
+                case ServerType.SQLite:
+                    return SQLite.Delete(table);
             }
             return true;
         }
@@ -376,6 +386,8 @@ namespace BD
                     return Access.Delete(table, condition);
                 case ServerType.Oracle:
                     return Oracle.Delete(table, condition);
+                case ServerType.SQLite:
+                    return SQLite.Delete(table, condition);
             }
             return true;
         }
@@ -393,6 +405,8 @@ namespace BD
                     return Access.Previous(table, id);
                 case ServerType.Oracle:
                     return Oracle.Previous(table, id);
+                case ServerType.SQLite:
+                    return SQLite.Previous(table, id);
             }
             return null;
         }
@@ -410,6 +424,8 @@ namespace BD
                     return Access.Previous(table, idField, idValue);
                 case ServerType.Oracle:
                     return Oracle.Previous(table, idField, idValue);
+                case ServerType.SQLite:
+                    return SQLite.Previous(table, idField, idValue);
             }
             return null;
         }
@@ -427,6 +443,8 @@ namespace BD
                     return Access.Previous(table, idField, idValue, constantKey, constantValue);
                 case ServerType.Oracle:
                     return Oracle.Previous(table, idField, idValue, constantKey, constantValue);
+                case ServerType.SQLite:
+                    return SQLite.Previous(table, idField, idValue, constantKey, constantValue);
             }
             return null;
         }
@@ -444,6 +462,8 @@ namespace BD
                     return Access.PreviousReport(table, idField, idValue, idType);
                 case ServerType.Oracle:
                     return Oracle.PreviousReport(table, idField, idValue, idType);
+                case ServerType.SQLite:
+                    return SQLite.PreviousReport(table, idField, idValue, idType);
             }
             return null;
         }
@@ -461,6 +481,8 @@ namespace BD
                     return Access.Next(table, id);
                 case ServerType.Oracle:
                     return Oracle.Next(table, id);
+                case ServerType.SQLite:
+                    return SQLite.Next(table, id);
             }
             return null;
         }
@@ -478,6 +500,8 @@ namespace BD
                     return Access.Next(table, idField, idValue);
                 case ServerType.Oracle:
                     return Oracle.Next(table, idField, idValue);
+                case ServerType.SQLite:
+                    return SQLite.Next(table, idField, idValue);
             }
             return null;
         }
@@ -495,6 +519,8 @@ namespace BD
                     return Access.Next(table, idField, idValue, constantKey, constantValue);
                 case ServerType.Oracle:
                     return Oracle.Next(table, idField, idValue, constantKey, constantValue);
+                case ServerType.SQLite:
+                    return SQLite.Next(table, idField, idValue, constantKey, constantValue);
             }
             return null;
         }
@@ -512,6 +538,8 @@ namespace BD
                     return Access.NextReport(table, idField, idValue, idType);
                 case ServerType.Oracle:
                     return Oracle.NextReport(table, idField, idValue, idType);
+                case ServerType.SQLite:
+                    return SQLite.NextReport(table, idField, idValue, idType);
             }
             return null;
         }
@@ -545,6 +573,10 @@ namespace BD
                     break;
                 case ServerType.Oracle:
                     exists = Scalar("SELECT COUNT(*) FROM USER_TABLES WHERE TABLE_NAME = '" + EscapeLiteral(tableName.ToUpper()) + "'") > 0;
+                    break;
+                case ServerType.SQLite:
+                    using (IDB lite = new SQLite())
+                        exists = lite.TransactionTableExists(tableName);
                     break;
             }
             return exists;
@@ -582,6 +614,8 @@ namespace BD
                     ac.CloseReader();
                     exists = !ac.HasErrors;
                     break;
+                case ServerType.SQLite:
+                    return SQLite.DatabaseExists(name);
             }
             return exists;
         }
@@ -616,6 +650,8 @@ namespace BD
                     return true;
                 case ServerType.Oracle:
                     return Oracle.PictureBoxToBD(image, table, field, condition);
+                case ServerType.SQLite:
+                    return SQLite.PictureBoxToBD(image, table, field, condition);
             }
             return false;
         }
@@ -633,6 +669,8 @@ namespace BD
                     throw new NotSupportedException(DB.Texts.ExceptionTexts.OperationNotSupportedInDatabaseManager);
                 case ServerType.Oracle:
                     return Oracle.SaveNewFaceToBD(table, fields, data, photo);
+                case ServerType.SQLite:
+                    return SQLite.SaveNewFaceToBD(table, fields, data, photo);
             }
             return false;
         }
@@ -650,6 +688,8 @@ namespace BD
                     return true;
                 case ServerType.Oracle:
                     return true;
+                case ServerType.SQLite:
+                    return SQLite.ModifyFaceInDB(table, field, condition, image);
             }
             return false;
         }
@@ -696,7 +736,11 @@ namespace BD
                 case ServerType.SqlServer:
                     Query($"SELECT TOP ({top}) {columns} FROM {table}{whereCondition}");
                     break;
+                case ServerType.Access:
+                    Query($"SELECT TOP {top} {columns} FROM {table}{whereCondition}");
+                    break;
                 case ServerType.MySql:
+                case ServerType.SQLite:
                     Query($"SELECT {columns} FROM {table}{whereCondition} LIMIT {top}");
                     break;
                 case ServerType.Oracle:

@@ -784,8 +784,8 @@ namespace BD
                         // el reader
                         cnn.Open();
 
+                        // The using block disposes the command once; it stays usable until the reader closes.
                         m_dr = sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
-                        sqlCommand.Dispose();
                     }
                 }
 				else

@@ -112,6 +112,29 @@ namespace BD.Tests
         }
 
         [Fact]
+        public void IdbSavesCountsAndReadsOnSqlite()
+        {
+            IDB.CurrentServer = ServerType.SQLite;
+            IDB.ObtainConnectionString("", "", Db.SqliteSettings("bdtests_idb.db").Database, 0, "", false, false);
+            IDB.CompanyId = "01";
+            Assert.True(IDB.NonQuery("CREATE TABLE Fichas[c] (Codigo CHAR(5) PRIMARY KEY, Nombre CHAR(20))"));
+            Assert.True(IDB.Save("Fichas[c]", new[] { "Codigo", "Nombre" }, new[] { "00001", "Ana" }));
+            Assert.True(IDB.Save("Fichas[c]", new[] { "Codigo", "Nombre" }, new[] { "00002", "Luis" }));
+            Assert.True(IDB.Save("Fichas[c]", new[] { "Nombre" }, new[] { "Eva" }, "Codigo = '00001'"));
+            Assert.Equal(1L, IDB.Scalar("SELECT COUNT(*) FROM Fichas[c] WHERE Nombre = 'Eva'"));
+            Assert.False(IDB.TableExists("Turnos[c]"));
+            using (IDB next = IDB.Next("Fichas[c]", "Codigo", "00001"))
+                Assert.True(next.Read() && next.GetString("Codigo") == "00002");
+            using (IDB top = IDB.Create())
+            {
+                top.QueryTop(1, "Nombre", "Fichas01", "Codigo > '00001'");
+                Assert.True(top.Read() && top.GetString("Nombre") == "Luis");
+            }
+            Assert.True(IDB.Delete("Fichas[c]", "Codigo = '00002'"));
+            Assert.Equal(1L, IDB.Scalar("SELECT COUNT(*) FROM Fichas[c]"));
+        }
+
+        [Fact]
         public void TelvoriaWorksOnSqliteAndMySql()
         {
             TelvoriaRoundTrip(Db.SqliteSettings("bdtests_telvoria.db"));
