@@ -200,7 +200,9 @@ namespace Devices.Tests
             EmployeeUSBInfo luis = new EmployeeUSBInfo { Code = "00012", Card = "", Name = "Luis", Privileges = 0, Password = "" };
             luis.Fingerprints.Add(new EmployeeFingerprint(0, templates[2], 10));
 
-            Assert.True(new DeviceExport("1").ExportEmployees(folder, "01", ExportationType.UserInfoAndFingerprintTemplates, new List<EmployeeUSBInfo> { ana, luis }));
+            // A second run into the same folder replaces the first one's files.
+            for (int run = 0; run < 2; run++)
+                Assert.True(new DeviceExport("1").ExportEmployees(folder, "01", ExportationType.UserInfoAndFingerprintTemplates, new List<EmployeeUSBInfo> { ana, luis }));
             Assert.Equal(144, new FileInfo(Path.Combine(folder, "user.dat")).Length);
             Assert.True(File.Exists(Path.Combine(folder, "template.fp10")));
             Assert.False(new DeviceExport("1").ExportEmployees(Path.Combine(folder, "missing"), "01", ExportationType.UserInfoAndFingerprintTemplates, new List<EmployeeUSBInfo> { ana }));

@@ -77,9 +77,9 @@ namespace Utility.Clases.EmployeesUSB
         protected bool ExportUserInfo(string deviceId, string path)
         {
             bool exito = true;
-            // The file is opened in append mode, so running the export twice on the same folder
-            // adds records after the old ones.
-            exito = OpenBinaryFile(path + @"\user.dat", out m_exportStream);
+            // The file is written anew, so running the export twice on the same folder does not
+            // add records after the old ones.
+            exito = OpenBinaryFile(path + @"\user.dat", out m_exportStream, false);
             if (!exito)
                 return false;
             for (int i = 0; exito && i < m_employees.Count; i++)
@@ -131,7 +131,7 @@ namespace Utility.Clases.EmployeesUSB
             BD.IDB.Create();
             bool ret;
             bool exito = true;
-            ret = OpenBinaryFile(path + @"\template.dat", out m_exportStream);
+            ret = OpenBinaryFile(path + @"\template.dat", out m_exportStream, m_employees.IndexOf(employee) > 0);
             if (!ret)
                 return false;
             TTemplate template;
@@ -203,7 +203,7 @@ namespace Utility.Clases.EmployeesUSB
 
             BD.IDB.Create();
             exito2 = true;
-            exito = OpenBinaryFile(path + @"\template.fp10", out m_exportStream);
+            exito = OpenBinaryFile(path + @"\template.fp10", out m_exportStream, m_employees.IndexOf(employee) > 0);
             if (!exito)
                 return false;
             // Switches the engine to version 10 before decoding; ExportBiokey10File2 relies on
@@ -260,7 +260,7 @@ namespace Utility.Clases.EmployeesUSB
 
             BD.IDB.Create();
             exito2 = true;
-            exito = OpenBinaryFile(path + @"\template.fp10.1", out m_exportStream);
+            exito = OpenBinaryFile(path + @"\template.fp10.1", out m_exportStream, m_employees.IndexOf(employee) > 0);
             if (!exito)
                 return false;
 
@@ -386,14 +386,15 @@ namespace Utility.Clases.EmployeesUSB
         /// </summary>
         /// <param name="path">Ruta donde se encuentra el archivo binario.</param>
         /// <param name="exportStream">Stream del archivo.</param>
+        /// <param name="append">True to add after the records of this run's earlier employees.</param>
         /// <returns>Devuelve true si el fichero se abrió exitosamente.</returns>
-        protected bool OpenBinaryFile(string path, out BinaryWriter exportStream)
+        protected bool OpenBinaryFile(string path, out BinaryWriter exportStream, bool append)
         {
             try
             {
-                // Append creates the file if it is missing; on failure the message is stored in
-                // the shared error description.
-                FileStream fsIn = new FileStream(path, FileMode.Append);
+                // Append and Create both create the file if it is missing; on failure the message
+                // is stored in the shared error description.
+                FileStream fsIn = new FileStream(path, append ? FileMode.Append : FileMode.Create);
                 exportStream = new BinaryWriter(fsIn);
                 return true;
             }
