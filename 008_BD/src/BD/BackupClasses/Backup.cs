@@ -1007,6 +1007,7 @@ namespace BD.BackupClasses
 
             bool success = Utils.Functions.OpenFile(path, out file);
             bool foundGroup = false;
+            bool tablesRebuilt = false;
 
             DbGroup auxGroup = DbGroup.None;
             List<DbGroup> restoredGroups = new List<DbGroup>();
@@ -1021,7 +1022,7 @@ namespace BD.BackupClasses
             #endregion
 
             if (success)
-                success = this.SetupDatabaseAccordingToVersion(tables, backupVersion, dbCompanyCode);
+                success = tablesRebuilt = this.SetupDatabaseAccordingToVersion(tables, backupVersion, dbCompanyCode);
 
             string[] values;
 
@@ -1111,11 +1112,13 @@ namespace BD.BackupClasses
                 }
             }
 
-            // Actualizar última versión.
-            this.m_manager.UpdateVersion(dbCompanyCode, backupVersion);
+            // Actualizar última versión: the tables rebuilt at the backup's version are brought up to
+            // date, even when their data failed; without the rebuild nothing changed.
+            if (tablesRebuilt)
+                this.m_manager.UpdateVersion(dbCompanyCode, backupVersion);
 
-            file.Close();
-            file.Dispose();
+            file?.Close();
+            file?.Dispose();
 			
 			return success;
         }
