@@ -209,11 +209,16 @@ namespace BD.Tests
             TELVORIA db = TELVORIAProvider.GetTELVORIA(settings.Id);
             Assert.True(manager.CreateTables("01", db) && db.CommitTransaction(), db.Err.Description);
             Assert.True(db.Save("EMPRESAS", new[] { "Codigo", "UltimaVersion" }, new[] { "01", manager.LastVersionString }));
+            Assert.True(db.Save("FICHAJES01", new[] { "IdEmpleado" }, new[] { "00001" }));
 
+            // The upgrade renames FICHAJES and adds an indexed column to it, though it has no primary key.
             JaldeDorManager.Version = 1.1;
             Assert.True(new JaldeDorManager(settings.Id).UpdateVersionSynchronous("01", 1));
             Assert.Equal(FieldExists.FieldExits, db.TransactionFieldExits("FICHAS01", "Horas"));
+            Assert.Equal(1L, db.TransactionScalar("SELECT COUNT(*) FROM MARCAJES01"));
             db.CloseTransaction();
+            // A company made at version 1 gets the index without the later column.
+            Assert.True(new JaldeDorManager(settings.Id).CreateTablesFromVersion("02", db, 1) && db.CommitTransaction(), db.Err.Description);
             db.Query("SELECT UltimaVersion FROM EMPRESAS");
             Assert.True(db.Read() && db.GetString("UltimaVersion") == "1.1");
             db.Dispose();

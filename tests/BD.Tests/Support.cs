@@ -125,6 +125,26 @@ namespace BD.Tests
         public override DbGroup DatabaseGroup => DbGroup.Employees;
     }
 
+    // A table without a primary key, renamed from FICHAJES to MARCAJES in 1.1, when its index gains Fecha.
+    class JaldeDorMarcajes : JaldeDorTable
+    {
+        public JaldeDorMarcajes(double version)
+        {
+            m_tableName = version > 1 ? "MARCAJES" : "FICHAJES";
+            m_columns = new List<JALDEDORColumn>
+            {
+                new JALDEDORColumn { Name = "IdEmpleado", DataType = DbType.Text, Length = 5, Version = 1, Indexes = new List<string> { "IX_MARCAJES" } },
+            };
+            if (version > 1)
+            {
+                m_tableNames = new List<DBTableName> { new DBTableName("FICHAJES", 1), new DBTableName("MARCAJES", 1.1) };
+                AddColumn(new JALDEDORColumn { Name = "Fecha", DataType = DbType.Text, Length = 10, Version = 1.1, Indexes = new List<string> { "IX_MARCAJES" } });
+            }
+        }
+
+        public override DbGroup DatabaseGroup => DbGroup.AccessPunches;
+    }
+
     class JaldeDorManager : JaldeDorManagerBase
     {
         public static double Version = 1;
@@ -135,6 +155,7 @@ namespace BD.Tests
         {
             _systemTables.Add(new JaldeDorEmpresas());
             _tables.Add(new JaldeDorFichas(Version));
+            _tables.Add(new JaldeDorMarcajes(Version));
         }
     }
 }

@@ -135,8 +135,6 @@ namespace BD
                 tableExists = transaction.TransactionTableExists(oldTableName + companyId);
                 if (tableExists)
                 {
-                    // SQLite has no case in GetChangeTableNameQuery, so the query comes back empty
-                    // and is still sent to TransactionalNonQuery.
                     changeNameQuery = GetChangeTableNameQuery(transaction, oldTableName + companyId, m_tableName + companyId);
                     transaction.TransactionalNonQuery(changeNameQuery);
                 }
@@ -157,6 +155,9 @@ namespace BD
                     break;
                 case ServerType.SqlServer:
                     changeTableNameQuery = string.Format("EXEC sp_rename '{0}', '{1}'", oldName, newName);
+                    break;
+                case ServerType.SQLite:
+                    changeTableNameQuery = string.Format("ALTER TABLE {0} RENAME TO {1}", oldName, newName);
                     break;
             }
 
@@ -683,7 +684,9 @@ namespace BD
                 dropQuery = String.Format("ALTER TABLE {0}{1} DROP PRIMARY KEY", m_tableName, companyId);
             }
 
-            bool bRes = transaction.TransactionalNonQuery(dropQuery);
+            // A table that had no primary key column at currentVersion has no key to drop.
+            bool hadKey = m_columns.Any(column => column.IsPrimaryKey && column.Version <= currentVersion && (!column.IsObsolete || column.ObsoletedInVersion > currentVersion));
+            bool bRes = !hadKey || transaction.TransactionalNonQuery(dropQuery);
 
             if (bRes)
             {
@@ -1078,9 +1081,9 @@ namespace BD
 
             for (int i = 0; (bRes) && (i < indices.Count); i++)
             {
-                // Column membership is taken from all live columns, not only activeColumns. So for
-                // a version build, a later column sharing an index name is included.
-                string[] columnsNames = m_columns.Where(column => column.IsIndex && (!column.IsObsolete) && (column.Indexes.Contains(indices[i]))).Select(column => column.Name).ToArray();
+                // Column membership is taken from activeColumns, so a version build leaves out a
+                // later column that shares an index name.
+                string[] columnsNames = activeColumns.Where(column => column.IsIndex && (column.Indexes.Contains(indices[i]))).Select(column => column.Name).ToArray();
                 bRes = CreateIndex(companyId, indices[i], columnsNames, transaction);
             }
 
