@@ -768,8 +768,12 @@ namespace BD
                 query = String.Format("ALTER TABLE {0}{1} DROP CONSTRAINT {2}", m_tableName, companyId, constraint);
             else
                 query = String.Format("ALTER TABLE {0}{1} DROP PRIMARY KEY", m_tableName, companyId);
+            // A table that had no primary key column at currentVersion has no key to drop.
+            bool hadKey = m_columns.Any(column => column.IsPrimaryKey && column.Version <= currentVersion && (!column.IsObsolete || column.ObsoletedInVersion > currentVersion));
             bool success;
-            if (transaction == null)
+            if (!hadKey)
+                success = true;
+            else if (transaction == null)
                 success = IDB.NonQuery(query);
             else
                 success = transaction.TransactionalNonQuery(query);

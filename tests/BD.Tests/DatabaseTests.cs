@@ -188,6 +188,7 @@ namespace BD.Tests
             Manager.Version = 1.1;
             Assert.True(new Manager().UpdateDatabase());
             Assert.Equal(FieldExists.FieldExits, IDB.FieldExits("FICHAS01", "Horas"));
+            Assert.Equal(FieldExists.FieldExits, IDB.FieldExits("MARCAJES01", "Fecha"));
             using (IDB reader = IDB.Create("SELECT UltimaVersion FROM EMPRESAS"))
                 Assert.True(reader.Read() && reader.GetString("UltimaVersion") == "1.100");
             Assert.True(new Fichas(1.1).DropTable("01", null) && !IDB.TableExists("FICHAS01"));

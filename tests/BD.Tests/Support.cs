@@ -78,6 +78,20 @@ namespace BD.Tests
         public override DbGroup DatabaseGroup => DbGroup.Employees;
     }
 
+    // A table without a primary key whose index gains the column Fecha in 1.1.
+    class Marcajes : DbTable
+    {
+        public Marcajes(double version)
+        {
+            m_tableName = "MARCAJES";
+            m_columns = new List<DBColumn> { new DBColumn { Name = "IdEmpleado", DataType = DbType.Text, Length = 5, Version = 1, Indexes = new List<string> { "IX_MARCAJES" } } };
+            if (version > 1)
+                AddColumn(new DBColumn { Name = "Fecha", DataType = DbType.Text, Length = 10, Version = 1.1, Indexes = new List<string> { "IX_MARCAJES" } });
+        }
+
+        public override DbGroup DatabaseGroup => DbGroup.AccessPunches;
+    }
+
     class Manager : DbManagerBase
     {
         public static double Version = 1;
@@ -86,6 +100,7 @@ namespace BD.Tests
         {
             _systemTables.Add(new Empresas());
             _tables.Add(new Fichas(Version));
+            _tables.Add(new Marcajes(Version));
         }
 
         // A procedure of each version, with a script for SQL Server alone.

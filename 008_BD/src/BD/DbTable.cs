@@ -715,9 +715,13 @@ namespace BD
             else
                 dropPKQuery = string.Format("ALTER TABLE {0}{1} DROP PRIMARY KEY", m_tableName, companyId);
 
+            // A table that had no primary key column at currentVersion has no key to drop.
+            bool hadKey = m_columns.Any(column => column.IsPrimaryKey && column.Version <= currentVersion && (!column.IsObsolete || column.ObsoletedInVersion > currentVersion));
             bool result;
 
-            if (transaction == null)
+            if (!hadKey)
+                result = true;
+            else if (transaction == null)
                 result = IDB.NonQuery(dropPKQuery);
             else
                 result = transaction.TransactionalNonQuery(dropPKQuery);
