@@ -280,7 +280,7 @@ namespace BD
         {
             return new List<DbGroup>() { 
                 DbGroup.AccessPunches, DbGroup.AttenandancePunches, DbGroup.Calendars, DbGroup.Centre, DbGroup.Closure, DbGroup.Department, DbGroup.Employees, DbGroup.Events, 
-                DbGroup.Logs, DbGroup.Petitions, DbGroup.Payroll, DbGroup.Profiles, DbGroup.ReportTemplates, DbGroup.System, DbGroup.Terminals, DbGroup.Workdays, DbGroup.AttendancePhotos
+                DbGroup.Logs, DbGroup.Petitions, DbGroup.Payroll, DbGroup.Profiles, DbGroup.ReportTemplates, DbGroup.System, DbGroup.Terminals, DbGroup.Visitors, DbGroup.Workdays, DbGroup.AttendancePhotos
             };
         }
         

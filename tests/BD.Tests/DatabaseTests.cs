@@ -184,6 +184,7 @@ namespace BD.Tests
             Assert.True(manager.CreateTables("01", transaction) && manager.CreateStoredProcedures("01", transaction) && transaction.CommitTransaction());
             Assert.True(IDB.Save("EMPRESAS", new[] { "Codigo", "Descripcion", "UltimaVersion" }, new[] { "01", "Demo", manager.LastVersionString }));
             Assert.Equal(FieldExists.FieldNotExists, IDB.FieldExits("FICHAS01", "Horas"));
+            Assert.Contains(DbGroup.Visitors, manager.LoadAllTables()["01"]);
 
             Manager.Version = 1.1;
             Assert.True(new Manager().UpdateDatabase());
