@@ -716,9 +716,8 @@ namespace ZBCommonControls
             }
             else if (e.KeyCode == Keys.Escape)
             {
-                // Escape closes the containing form; FindForm returns null when the button is not
-                // on a form.
-                FindForm().Close();
+                // Escape closes the containing form; off a form, as in a drop-down, it does nothing.
+                FindForm()?.Close();
             }
             else
             {
@@ -729,6 +728,14 @@ namespace ZBCommonControls
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             base.OnKeyPress(e);
+        }
+
+        protected override void OnClick(EventArgs e)
+        {
+            Form form = FindForm();
+            if (form != null && m_dialogResult != DialogResult.None)
+                form.DialogResult = m_dialogResult;
+            base.OnClick(e);
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
@@ -765,7 +772,7 @@ namespace ZBCommonControls
         private bool m_isDefault;
         private DialogResult m_dialogResult; //按钮点击后返回的值
         /// <summary>
-        /// Stored for IButtonControl; this class does not read it when clicked.
+        /// Given to the containing form on click, unless it is None.
         /// </summary>
         public DialogResult DialogResult
         {

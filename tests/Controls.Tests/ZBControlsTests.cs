@@ -13,6 +13,7 @@ namespace Controls.Tests
     {
         // Keys and clicks go through the protected handlers the message loop calls.
         class Clicker : Control { public void On(Control c) { InvokeOnClick(c, EventArgs.Empty); } }
+        class Btn : ZBCommonControls.Button { public void Key(Keys k) { OnKeyDown(new KeyEventArgs(k)); } }
         class Combo : ZBCommonControls.ComboBox
         {
             public bool HasError { get { return Error; } }
@@ -68,6 +69,16 @@ namespace Controls.Tests
             bar.StyleOver = over;
             Assert.Same(over, b.StyleOver);
             bar.FindForm().Dispose();
+        }
+
+        [Fact]
+        public void Button_GivesItsDialogResultToTheFormAndEscapeOffAForm()
+        {
+            var b = new Btn { DialogResult = DialogResult.OK };
+            b.Key(Keys.Escape);
+            OnForm(b).PerformClick();
+            Assert.Equal(DialogResult.OK, b.FindForm().DialogResult);
+            b.FindForm().Dispose();
         }
 
         [Fact]
