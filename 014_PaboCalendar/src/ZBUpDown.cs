@@ -761,9 +761,8 @@ namespace Pabo.Calendar
                     m_editingValue = 0;
                     break;
                 case Keys.Back:
-                    // Backspace drops the last digit of the committed Value, not the pending one.
-                    // Example: Value 2024 gives 202, and any digits typed since are lost.
-                    m_editingValue = Value / 10;
+                    // Backspace drops the last digit of the pending value. Example: 2024 gives 202.
+                    m_editingValue = m_editingValue / 10;
                     break;
                 case Keys.Subtract:
                     if (m_editingValue != 0)

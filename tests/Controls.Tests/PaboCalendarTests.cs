@@ -35,6 +35,9 @@ namespace Controls.Tests
             Assert.Equal("101", u.Text);
             u.Key(Keys.Return);
             Assert.Equal(100, u.Value);
+            u.Type("45");
+            u.Key(Keys.Back);
+            Assert.Equal("4", u.Text);
 
             // Narrower than its text it still paints.
             u.Width = 20;
