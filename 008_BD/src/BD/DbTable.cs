@@ -716,7 +716,9 @@ namespace BD
                 dropPKQuery = string.Format("ALTER TABLE {0}{1} DROP PRIMARY KEY", m_tableName, companyId);
 
             // A table that had no primary key column at currentVersion has no key to drop.
-            bool hadKey = m_columns.Any(column => column.IsPrimaryKey && column.Version <= currentVersion && (!column.IsObsolete || column.ObsoletedInVersion > currentVersion));
+            IEnumerable<DBColumn> columnsAtVersion;
+            GetActiveForVersionColumns(currentVersion, out columnsAtVersion);
+            bool hadKey = columnsAtVersion.Any(column => column.IsPrimaryKey);
             bool result;
 
             if (!hadKey)

@@ -685,7 +685,9 @@ namespace BD
             }
 
             // A table that had no primary key column at currentVersion has no key to drop.
-            bool hadKey = m_columns.Any(column => column.IsPrimaryKey && column.Version <= currentVersion && (!column.IsObsolete || column.ObsoletedInVersion > currentVersion));
+            IEnumerable<JALDEDORColumn> columnsAtVersion;
+            GetActiveForVersionColumns(currentVersion, out columnsAtVersion);
+            bool hadKey = columnsAtVersion.Any(column => column.IsPrimaryKey);
             bool bRes = !hadKey || transaction.TransactionalNonQuery(dropQuery);
 
             if (bRes)
